@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UniRx.Async;
+
+namespace JinjaW {
+  public static class AbsenceWindow {
+    public static int state;
+    public static void Init(Main main) {
+    }
+    public static void Update(float dTime) {
+    }
+    public static void Disp(int coin, int prayer) {
+    }
+  }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UniRx.Async;
+
+namespace JinjaW {
+  public class Character {
+    public const int STAFF_TYPE = 0;
+    public const int BEAST_TYPE = 1;
+    public const int OTHER_TYPE = 2;
+    public const int STAFF_OTHER_YASHA = 3;
+    public const int BEAST_OTHER_YASHA = 4;
+    public const int ACTION_RECT = 1;
+    public int charaType;
+    public int detailNo;
+    public int actionType;
+    public Vector3 gamePos;
+    public GameObject go;
+    public int number;
+    public int direction;
+    public bool isStop;
+    public void SetGamePos(float x, float y, float z) {
+    }
+  }
+}

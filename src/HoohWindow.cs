@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UniRx.Async;
+
+namespace JinjaW {
+  public static class HoohWindow {
+    public static int state;
+    public static void Init(Main main) {
+    }
+    public static void Update(float dTime) {
+    }
+    public static double GetHoohWait() {
+      return 0;
+    }
+  }
+}

@@ -1,0 +1,14 @@
+using Xunit;
+
+namespace JinjaW.Tests {
+  public class HostTests {
+    [Fact]
+    public void HostRunsFramesAndShowsTheScreen() {
+      var host = Game.Start(frames: 0);
+      Assert.Equal("", host.Run("frames 10"));
+      Assert.Contains("levelPanel: ", host.Run("screen"));
+      Assert.Equal(0.2f, UnityEngine.Time.time, 3);
+      Assert.StartsWith("unknown command", host.Run("jump"));
+    }
+  }
+}
