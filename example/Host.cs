@@ -253,7 +253,7 @@ namespace JinjaWHost {
       foreach (FieldInfo f in sceneFields) {
         Component c = f.GetValue(main) as Component;
         GameObject go = c != null ? c.gameObject : (GameObject)f.GetValue(main);
-        if (go.activeInHierarchy) {
+        if (go.activeInHierarchy && !(c is Behaviour b && !b.enabled)) {
           sb.Append(f.Name).Append(": ").Append(go.GetComponent<Text>().text).Append('\n');
         }
       }

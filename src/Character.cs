@@ -1,7 +1,4 @@
-using System;
-using System.Collections.Generic;
 using UnityEngine;
-using UniRx.Async;
 
 namespace JinjaW {
   public class Character {
@@ -19,7 +16,13 @@ namespace JinjaW {
     public int number;
     public int direction;
     public bool isStop;
+
+    /// <summary>
+    /// ゲーム座標を設定し、表示位置を合わせる
+    /// </summary>
     public void SetGamePos(float x, float y, float z) {
+      gamePos = new Vector3(x, y, z);
+      go.transform.position = Main.GameToWorld(x, y, z, Main.OBJ_CHARA);
     }
   }
 }

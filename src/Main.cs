@@ -207,10 +207,10 @@ namespace JinjaW {
     public const int STONE_ICON_INDEX = 79;
 
     /// <summary>
-    /// HOST：自分のIPアドレスを指定しましょう
+    /// HOST：自分のアドレスを環境変数JINJAW_HOSTで指定しましょう（CN_TIME_URLはJINJAW_CN_TIME_URL）
     /// </summary>
-    public const string HOST = "http://192.168.11.2:3000";
-    public const string CN_TIME_URL = "http://time.example/make_utcdate.php";
+    public static readonly string HOST = Environment.GetEnvironmentVariable("JINJAW_HOST") ?? "http://192.168.11.2:3000";
+    public static readonly string CN_TIME_URL = Environment.GetEnvironmentVariable("JINJAW_CN_TIME_URL") ?? "http://time.example/make_utcdate.php";
 
     /// <summary>
     /// 地域選択ウインドウのサイズ：312

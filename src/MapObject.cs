@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UniRx.Async;
-
 namespace JinjaW {
+  /// <summary>
+  /// マップオブジェクトのマスタ（種類・番号・向き・チップ数・アニメーション数・グレードと素材）
+  /// </summary>
   public class MapObject {
     public const int TYPE_GROUND = 1;
     public const int TYPE_STEP = 2;
@@ -25,20 +23,25 @@ namespace JinjaW {
     public byte wz;
     public byte animationNum;
     public MaterialOriginGrowth mog = new MaterialOriginGrowth();
+    /// <summary>建物かどうか</summary>
     public bool isBuilding() {
-      return false;
+      return type == TYPE_BUILDING;
     }
+    /// <summary>木かどうか</summary>
     public bool isTree() {
-      return false;
+      return type == TYPE_TREE;
     }
+    /// <summary>その他（入り口・散歩先・水源）かどうか</summary>
     public bool isEtc() {
-      return false;
+      return type == TYPE_ETC;
     }
+    /// <summary>水神かどうか</summary>
     public bool isSuijinkyo() {
-      return false;
+      return type == TYPE_SUIJINKYO;
     }
+    /// <summary>水源かどうか</summary>
     public bool isWaterSrc() {
-      return false;
+      return type == TYPE_ETC && number == NUM_ETC_WATER_SRC;
     }
   }
 }

@@ -1,18 +1,46 @@
-using System;
-using System.Collections.Generic;
 using UnityEngine;
-using UniRx.Async;
 
 namespace JinjaW {
   public static class SanpoManager {
     public static GameObject go;
     public static Vector3 mapPos;
     public static int direction;
+
+    /// <summary>
+    /// 散歩先の表示を作る（非表示）
+    /// </summary>
     public static void Init(Main main) {
+      go = GameObject.Instantiate(main.moPrefab);
+      go.SetActive(false);
     }
+
+    /// <summary>
+    /// 散歩先を配置する
+    /// </summary>
     public static void Set(int x, int y, int z, int direction) {
+      mapPos = new Vector3(x, y, z);
+      SanpoManager.direction = direction;
+      UiManager.main.mapSprites.TryGetValue("5_2_" + direction + "_0_0_0_0", out Sprite s);
+      go.GetComponent<SpriteRenderer>().sprite = s;
+      go.transform.position = Main.MapToWorld(x, y, z, Main.OBJ_SANPO);
+      go.SetActive(true);
+      MapManager.objTypes[10] = 1;
+      Save();
     }
+
+    /// <summary>
+    /// 散歩先を削除する
+    /// </summary>
     public static void Remove() {
+      go.SetActive(false);
+      MapManager.objTypes[10] = 0;
+      Save();
+    }
+
+    static void Save() {
+      if (UiManager.main.currentMode == Main.EDIT_MODE) {
+        MapManager.SaveMapToLocal();
+      }
     }
   }
 }

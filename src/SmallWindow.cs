@@ -1,14 +1,28 @@
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UniRx.Async;
-
 namespace JinjaW {
+  /// <summary>
+  /// 小さいウィンドウ
+  /// </summary>
   public static class SmallWindow {
     public static int state;
+
+    /// <summary>
+    /// 初期化(非表示)
+    /// </summary>
     public static void Init(Main main) {
+      Close();
     }
+
+    /// <summary>
+    /// 更新(EXITで閉じる)
+    /// </summary>
     public static void Update(float dTime) {
+      if (InputManager.Check(InputManager.EXIT)) {
+        Close();
+      }
+    }
+
+    static void Close() {
+      state = UiManager.SetActives(false, UiManager.main.smallPlate, UiManager.main.smallBlockPlate);
     }
   }
 }

@@ -1,10 +1,14 @@
 using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UniRx.Async;
 
 namespace JinjaW {
+  /// <summary>
+  /// 職員1人の情報
+  /// </summary>
   public class StaffInfo {
     public int staffNumber, level, maxLevel, isLevelUp;
+    /// <summary>
+    /// レベルアップが終わる時刻(UTC)
+    /// </summary>
+    public DateTime levelUpEnd;
   }
 }

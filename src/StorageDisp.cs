@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UniRx.Async;
-
 namespace JinjaW {
+  /// <summary>
+  /// 倉庫のタブに並べる1品目（種類・番号）
+  /// </summary>
   public class StorageDisp {
     public int type, number;
   }

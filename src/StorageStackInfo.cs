@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UniRx.Async;
-
 namespace JinjaW {
+  /// <summary>
+  /// 倉庫に戻した建物のレベルと最大レベル
+  /// </summary>
   public class StorageStackInfo {
     public int level, maxLevel;
   }

@@ -1,9 +1,12 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UniRx.Async;
+using UnityEngine.U2D;
+using UnityEngine.UI;
 
 namespace JinjaW {
+  /// <summary>
+  /// 画面の部品(パーツ)の管理
+  /// </summary>
   public static class UiManager {
     public const int STATE_OPENING = 0;
     public const int STATE_OPEN = 1;
@@ -20,28 +23,160 @@ namespace JinjaW {
     public const int DENOMINATION_TYPE_COIN = 0;
     public const int DENOMINATION_TYPE_PRAYER = 1;
     public static Main main;
+    static GameObject[][] parts;
+    static int[] states = new int[10];
+    static readonly string[] DRAW_MODE_NAMES = { "書く", "消す", "スライド", "ポイント" };
+
+    /// <summary>
+    /// 初期化(パーツを画面の大きさに合わせて配置)
+    /// </summary>
     public static void Init(Main m) {
+      main = m;
+      parts = new[] {
+        new[] { m.statusParts }, new[] { m.leftParts }, new[] { m.rightParts }, new[] { m.centerParts },
+        new[] { m.editRightParts, m.editRightUpParts }, new[] { m.editLeftParts }, new[] { m.rectc },
+        new[] { m.editOpParts }, new[] { m.battleRightUpParts, m.enemyLifeBar }, new[] { m.battleRightParts }
+      };
+      int w = Screen.width;
+      int h = Screen.height;
+      foreach (GameObject go in new[] { m.statusParts, m.editRightUpParts, m.battleRightUpParts }) {
+        go.transform.localPosition = new Vector3(w, h, 0);
+      }
+      foreach (GameObject go in new[] { m.rightParts, m.editRightParts, m.battleRightParts }) {
+        go.transform.localPosition = new Vector3(w, 0, 0);
+      }
+      m.leftParts.transform.localPosition = new Vector3(0, 0, 0);
+      m.editLeftParts.transform.localPosition = new Vector3(0, 0, 0);
+      m.editOpParts.transform.localPosition = new Vector3(w / 2, 0, 0);
     }
+
+    /// <summary>
+    /// 全パーツとウィンドウを非表示にし、チップ選択を作る
+    /// </summary>
     public static void InitUiParts() {
+      for (int i = 0; i < parts.Length; i++) {
+        EndParts(i);
+      }
+      SetActives(false, main.blockPlate, main.messagePlate, main.savePlate, main.errorPlate, main.mapSelector,
+        main.storageParts, main.staffListParts, main.shopParts, main.shopBlockPlate, main.creditParts, main.creditBlockPlate,
+        main.battleLevelUpPlate, main.tutorialArrow1, main.tutorialArrow2, main.tutorialArrow3, main.tutorialArrow4,
+        main.dailyBonusBtnR, main.presentBoxBtnR, main.eventBtnR, main.smallPlate, main.smallBlockPlate,
+        main.staffPlate, main.staffBlockPlate, main.buildingPlate, main.buildingBlockPlate, main.etcPlate, main.etcBlockPlate,
+        main.genePlate, main.geneBlockPlate, main.absencePlate, main.dailyPlate, main.hoohPlate,
+        main.eventSelectPlate, main.eventSelectBlockPlate, main.configPlate, main.configBlockPlate,
+        main.configEtcPlate, main.configEtcBlockPlate, main.configSoundPlate, main.configSoundBlockPlate,
+        main.configSpeedPlate, main.configSpeedBlockPlate);
+      int i2 = 0;
+      foreach (KeyValuePair<string, Sprite> kv in main.mapSprites) {
+        if (kv.Key == Main.RSC_DUMMY) {
+          continue;
+        }
+        string key = kv.Key;
+        string[] k = key.Split('_');
+        MapObject mo = MapObjects.mapObjects[k[0] + "_" + k[1] + "_" + k[2]];
+        byte anim = byte.Parse(k[3]);
+        byte cx = byte.Parse(k[4]);
+        byte cy = byte.Parse(k[5]);
+        byte cz = byte.Parse(k[6]);
+        Vector3 pos = new Vector3((i2 % 16) * 40, -(i2 / 16) * 64, 0);
+        GameObject sel = AddChip(main.selectorPrefab, "selector_", key, pos);
+        sel.GetComponent<Image>().sprite = kv.Value;
+        sel.transform.sizeDelta = new Vector2(kv.Value.rect.width, kv.Value.rect.height);
+        AddChip(main.uploadBtnPrefab, "upload_", key, pos + new Vector3(0, -40, 0)).GetComponent<Button>().onClick
+          .AddListener(() => main.OnClickUploadBtn(mo.type, mo.number, mo.direction, anim, cx, cy, cz));
+        AddChip(main.reloadBtnPrefab, "reload_", key, pos + new Vector3(16, -40, 0)).GetComponent<Button>().onClick
+          .AddListener(() => main.OnClickReloadBtn(mo, anim));
+        i2++;
+      }
     }
-    public static void StartParts(int parts) {
+
+    static GameObject AddChip(GameObject prefab, string prefix, string key, Vector3 pos) {
+      GameObject go = Object.Instantiate(prefab);
+      go.name = prefix + key;
+      go.transform.SetParent(main.chipSelector.transform);
+      go.transform.localPosition = pos;
+      return go;
     }
-    public static void EndParts(int parts) {
+
+    /// <summary>
+    /// まとめて表示/非表示し、その状態(STATE_OPEN/STATE_OPENING)を返す
+    /// </summary>
+    public static int SetActives(bool on, params GameObject[] gos) {
+      foreach (GameObject go in gos) {
+        go.SetActive(on);
+      }
+      return on ? STATE_OPEN : STATE_OPENING;
     }
-    public static int GetState(int parts) {
-      return 0;
+
+    /// <summary>
+    /// パーツの表示
+    /// </summary>
+    public static void StartParts(int p) {
+      states[p] = SetActives(true, parts[p]);
     }
+
+    /// <summary>
+    /// パーツの非表示
+    /// </summary>
+    public static void EndParts(int p) {
+      states[p] = SetActives(false, parts[p]);
+    }
+
+    /// <summary>
+    /// パーツの状態
+    /// </summary>
+    public static int GetState(int p) {
+      return states[p];
+    }
+
+    /// <summary>
+    /// タップしたキャラに中央パーツを追従させる
+    /// </summary>
     public static void Update(float dTime) {
+      Character chara = main.tapObjectInfo?.chara;
+      if (chara == null || chara.go == null) {
+        return;
+      }
+      int ppu = main.mainCamera.GetComponent<PixelPerfectCamera>().assetsPPU;
+      Vector3 d = chara.go.transform.position - main.mainCamera.transform.position;
+      main.centerParts.transform.position = new Vector3(d.x * ppu + Screen.width / 2, d.y * ppu + Screen.height / 2, 0);
     }
+
+    /// <summary>
+    /// 選択中のレベルの表示
+    /// </summary>
     public static void SetSelectedLevel(int level) {
+      main.opLevelPanel.GetComponent<Text>().text = "" + level;
     }
+
+    /// <summary>
+    /// 選択中の最大レベルの表示
+    /// </summary>
     public static void SetSelectedMaxLevel(int maxLevel) {
+      main.maxPanel.GetComponent<Text>().text = "" + maxLevel;
     }
+
+    /// <summary>
+    /// レベルアップに必要な数と種類の表示(足りない時は赤)
+    /// </summary>
     public static void SetLevelUpMaterialNumber(double mn, int type, int maxWidthType) {
+      Text t = main.levelUpTypeIcon.GetComponent<Text>();
+      t.text = type == 2 ? "作業中" : mn + " " + (type == 0 ? "コイン" : type == 1 ? "祈り" : "石");
+      t.color = maxWidthType == 60 ? new Color(1, 0, 0) : Color.white;
     }
+
+    /// <summary>
+    /// 水ボタンの表示切替
+    /// </summary>
     public static void ChangeWaterBtnImage(bool on) {
+      main.waterBtnIcon.GetComponent<Text>().text = on ? "on" : "off";
     }
+
+    /// <summary>
+    /// 編集の描画モードボタンの表示切替
+    /// </summary>
     public static void ChangeEditDeleteBtnImage(int drawMode) {
+      main.editDeleteBtnIcon.GetComponent<Text>().text = DRAW_MODE_NAMES[drawMode];
     }
   }
 }

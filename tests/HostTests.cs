@@ -4,6 +4,9 @@ namespace JinjaW.Tests {
   public class HostTests {
     [Fact]
     public void HostRunsFramesAndShowsTheScreen() {
+      if (Game.Isolated(this)) {
+        return;
+      }
       var host = Game.Start(frames: 0);
       Assert.Equal("", host.Run("frames 10"));
       Assert.Contains("levelPanel: ", host.Run("screen"));
