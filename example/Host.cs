@@ -64,7 +64,9 @@ namespace JinjaWHost {
         go.AddComponent<Text>();
         go.AddComponent<Image>();
         go.AddComponent<SpriteRenderer>();
-        go.AddComponent<Button>();
+        if (!f.Name.EndsWith("TextPrefab")) { // a label prefab takes no clicks: they go to its parent
+          go.AddComponent<Button>();
+        }
         if (f.Name == "mainCamera") {
           go.AddComponent<PixelPerfectCamera>();
         } else if (f.Name == "mapNumberPlatePrefab") {

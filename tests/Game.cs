@@ -50,8 +50,16 @@ namespace JinjaW.Tests {
       return dir;
     }
 
+    /// <summary>Starts the game and runs frames once Start has ended.</summary>
     public static Host Start(string saveDir = null, int frames = 50) {
+      foreach (GameObject go in GameObject.all.ToArray()) {
+        UnityEngine.Object.Destroy(go); // a run started before in this test ends, as its process would
+      }
+      CharacterManager.DeleteAll();
       Host host = new Host(saveDir ?? NewSaveDir());
+      for (int i = 0; i < 2000 && UiManager.GetState(UiManager.RIGHT_UP_PARTS) != UiManager.STATE_OPEN; i++) {
+        host.Frame(); // Start's file reads end on other threads: its end may take more frames on a busy machine
+      }
       host.Frames(frames);
       return host;
     }

@@ -8,9 +8,10 @@ namespace JinjaW.Tests {
         return;
       }
       var host = Game.Start(frames: 0);
+      float time = UnityEngine.Time.time;
       Assert.Equal("", host.Run("frames 10"));
       Assert.Contains("levelPanel: ", host.Run("screen"));
-      Assert.Equal(0.2f, UnityEngine.Time.time, 3);
+      Assert.Equal(time + 0.2f, UnityEngine.Time.time, 3);
       Assert.StartsWith("unknown command", host.Run("jump"));
     }
   }
