@@ -5,17 +5,8 @@ using Xunit;
 
 namespace JinjaW.Tests {
   public class EditModeTests {
-    static Host Start(string dir) {
-      var host = Game.Start(dir);
-      for (int i = 0; i < 900 && (host.main.mapChips == null || host.main.currentMode == Main.LOADING_MODE); i++) {
-        host.Frame();
-      }
-      host.Frames(5);
-      return host;
-    }
-
     static Host Edit(string dir, string plate, bool tutorialDone = false) {
-      var host = Start(dir);
+      var host = Game.Start(dir);
       if (tutorialDone) {
         TutorialManager.tutorialStep = TutorialManager.STEP_DONE;
       }
@@ -111,7 +102,7 @@ namespace JinjaW.Tests {
       Assert.Null(Chip(host, 25, 19, 2).mo);
       Assert.Equal(3, Game.StorageCount(dir, 3, 1));
       Assert.Equal(put - 1, PutCount.counts[Grade.GR_N]);
-      host = Start(dir);
+      host = Game.Start(dir);
       host.Run("call StartStorageMode");
       host.Run("click plate_3_1");
       host.Run("frames 10");
@@ -153,8 +144,7 @@ namespace JinjaW.Tests {
       Write(host, "5_2_0", 19, 29);
       Write(host, "9_1_0", 24, 26);
       Write(host, "8_1_0", 27, 22);
-      CharacterManager.DeleteAll();
-      host = Start(dir);
+      host = Game.Start(dir);
       Assert.Single(CharacterManager.characters.Values, c => c.charaType == Character.BEAST_TYPE);
       Assert.True(Chip(host, 20, 27, 2).mo.isWaterSrc());
       Assert.Equal(new Vector3(19, 28, 2), EnterManager.mapPos);
@@ -176,8 +166,7 @@ namespace JinjaW.Tests {
       foreach (var p in new[] { (19, 27), (27, 22), (19, 31), (29, 29), (29, 20), (20, 20) }) {
         Game.Tap(host, p.Item1, p.Item2, 2);
       }
-      CharacterManager.DeleteAll();
-      host = Start(dir);
+      host = Game.Start(dir);
       Assert.DoesNotContain(CharacterManager.characters.Values, c => c.charaType == Character.BEAST_TYPE);
       Assert.DoesNotContain(host.main.mapChips, c => c.mo != null && c.mo.type > 4);
       Assert.Equal(0, MapManager.objTypes[0] + MapManager.objTypes[9] + MapManager.objTypes[10]);
@@ -209,7 +198,7 @@ namespace JinjaW.Tests {
       Vector3 d = EnterManager.mapPos - new Vector3(29, 29, 2);
       Assert.NotEqual(0, d.x * d.y);
       Assert.Equal(staff + d, CharacterManager.characters[0].gamePos);
-      host = Start(dir);
+      host = Game.Start(dir);
       Assert.Equal(29 + d.x, EnterManager.mapPos.x);
       Assert.True(ShrineManager.isShrine(Chip(host, 20 + (int)d.x, 20 + (int)d.y, 2).mo));
       Assert.True(Chip(host, 19 + (int)d.x, 31 + (int)d.y, 2).mo.isWaterSrc());
@@ -221,7 +210,7 @@ namespace JinjaW.Tests {
       if (Game.Isolated(this)) {
         return;
       }
-      var host = Start(Game.NewSaveDir());
+      var host = Game.Start(Game.NewSaveDir());
       host.Run("call StartStorageMode");
       Assert.True(host.main.storageParts.activeSelf);
       host.Run("key Escape");

@@ -13,16 +13,6 @@ namespace JinjaW.Tests {
       return go.GetComponent<Text>().text;
     }
 
-    /// <summary>Starts the game and waits until its start has ended (its loading takes real time).</summary>
-    static JinjaWHost.Host Start(string dir = null) {
-      var host = Game.Start(dir, 0);
-      for (int i = 0; i < 3000 && !(host.main.mapChips != null && host.main.statusParts.activeSelf); i++) {
-        host.Frame();
-      }
-      host.Frames(50);
-      return host;
-    }
-
     static void TapAt(JinjaWHost.Host host, Vector3 w) {
       int ppu = host.main.mainCamera.GetComponent<PixelPerfectCamera>().assetsPPU;
       Vector3 cam = host.main.mainCamera.transform.position;
@@ -34,7 +24,7 @@ namespace JinjaW.Tests {
       if (Game.Isolated(this)) {
         return;
       }
-      var host = Start();
+      var host = Game.Start();
       Main m = host.main;
       Game.Tap(host, 30, 23, 3); // 3_3 R coin, level 1 / 15
       Assert.True(m.infoBtn.activeSelf && m.moveBtn.activeSelf && m.levelUpBtn.activeSelf);
@@ -62,7 +52,7 @@ namespace JinjaW.Tests {
       if (Game.Isolated(this)) {
         return;
       }
-      var host = Start();
+      var host = Game.Start();
       Vector3 cam = host.main.mainCamera.transform.position;
       host.Run("drag 400 300 300 200");
       Assert.True(host.main.mainCamera.transform.position.x > cam.x && host.main.mainCamera.transform.position.y > cam.y);
@@ -81,7 +71,7 @@ namespace JinjaW.Tests {
       if (Game.Isolated(this)) {
         return;
       }
-      var host = Start();
+      var host = Game.Start();
       host.Run("frames 250");
       Assert.Contains(CharacterManager.characters.Values, c => c.charaType == Character.OTHER_TYPE);
       host.Run("frames 600");
@@ -90,10 +80,10 @@ namespace JinjaW.Tests {
     }
 
     static JinjaWHost.Host Restart(string dir, Action change) {
-      Start(dir).main.enabled = false; // the first run's Main must not run on
+      Game.Start(dir);
       change();
       BaseInfoManager.CheckAndSaveSync();
-      return Start(dir);
+      return Game.Start(dir);
     }
 
     [Fact]
@@ -149,7 +139,7 @@ namespace JinjaW.Tests {
         return;
       }
       string dir = Game.NewSaveDir();
-      Start(dir).main.enabled = false;
+      Game.Start(dir);
       using (BinaryWriter bw = new BinaryWriter(File.Create(Path.Combine(dir, "worker.bytes")))) {
         bw.Write(1);
         bw.Write(3);
@@ -158,7 +148,7 @@ namespace JinjaW.Tests {
         bw.Write(2);
         bw.Write(DateTime.UtcNow.AddHours(1).Ticks);
       }
-      var host = Start(dir);
+      var host = Game.Start(dir);
       Assert.Equal(2, PutBuildingManager.putBuildings[3].level);
       Assert.Equal(16, new FileInfo(Path.Combine(dir, "worker.bytes")).Length);
       Game.Tap(host, 26, 18, 3); // 3_2, still under way

@@ -23,16 +23,6 @@ namespace JinjaW.Tests {
       return p;
     }
 
-    /// <summary>Starts the game and runs frames until its start has ended (the BGM plays).</summary>
-    static JinjaWHost.Host Start(string dir = null) {
-      var host = Game.Start(dir, 0);
-      for (int i = 0; i < 2000 && BGMManager.Instance?.played.Count != 1; i++) {
-        host.Frame();
-      }
-      host.Frames(10);
-      return host;
-    }
-
     /// <summary>Focus, then frames until the clock check has answered.</summary>
     static void Focus(JinjaWHost.Host host) {
       bool done = false;
@@ -82,7 +72,7 @@ namespace JinjaW.Tests {
       }
       using var server = Serve(Game.NewSaveDir());
       try {
-        var host = Start();
+        var host = Game.Start();
         Focus(host);
         Assert.False(ExceptionHandler.isError);
         Assert.False(host.main.errorPlate.activeSelf);
@@ -98,7 +88,7 @@ namespace JinjaW.Tests {
       }
       using var server = Serve(Game.NewSaveDir(), 3600);
       try {
-        var host = Start();
+        var host = Game.Start();
         Focus(host);
         Assert.True(ExceptionHandler.isError);
         Assert.True(host.main.errorPlate.activeSelf);
@@ -117,13 +107,13 @@ namespace JinjaW.Tests {
         return;
       }
       string dir = Game.NewSaveDir();
-      Start(dir);
+      Game.Start(dir);
       StorageManager.AddObject(StorageInfoManager.TYPE_BUILDING, 1, 3);
       StorageManager.AddObject(StorageInfoManager.TYPE_TREE, 2, -1);
       StorageInfoManager.SaveToLocalSync(StorageInfoManager.TYPE_BUILDING);
       StorageInfoManager.SaveToLocalSync(StorageInfoManager.TYPE_TREE);
 
-      var host = Start(dir);
+      var host = Game.Start(dir);
       host.Run("call FixStorage");
       Assert.Equal(2, Game.StorageCount(dir, 3, 1)); // total 3, 1 on map 1
       Assert.Equal(1, Game.StorageCount(dir, 4, 2)); // total 2, 1 on map 1
@@ -136,7 +126,7 @@ namespace JinjaW.Tests {
         return;
       }
       string dir = Game.NewSaveDir();
-      var host = Start(dir);
+      var host = Game.Start(dir);
       host.Run("call MakeStorageInfoSample");
       host.Run("frames 50");
       Assert.Equal(new[] { 3, 1, 2 }, new[] { Game.StorageCount(dir, 3, 1), Game.StorageCount(dir, 3, 6), Game.StorageCount(dir, 4, 3) });
@@ -152,7 +142,7 @@ namespace JinjaW.Tests {
       Png(Path.Combine(img, KEY + ".png"), 16, 24);
       using var server = Serve(img);
       try {
-        var host = Start();
+        var host = Game.Start();
         string url = null;
         Application.logMessageReceived += (m, s, t) => url = m.StartsWith("OpenURL: ") ? m : url;
         host.Run("click reload_" + KEY);
@@ -172,7 +162,7 @@ namespace JinjaW.Tests {
       if (Game.Isolated(this)) {
         return;
       }
-      var host = Start();
+      var host = Game.Start();
       host.main.HandleRewardedAdOpening(null, null);
       Assert.Equal(Main.MOVIE_PLAY, Main.adMovieState);
       Assert.True(BGMManager.Instance.paused && SEManager.Instance.paused);
