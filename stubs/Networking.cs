@@ -24,7 +24,6 @@ namespace UnityEngine.Networking {
     public DownloadHandler downloadHandler = new DownloadHandler();
     public bool isNetworkError, isHttpError;
     public string error;
-    public long responseCode;
 
     public static UnityWebRequest Get(string url) => new UnityWebRequest { url = url };
 
@@ -35,11 +34,10 @@ namespace UnityEngine.Networking {
     async Task Send() {
       try {
         using (HttpResponseMessage res = await client.GetAsync(url)) {
-          responseCode = (long)res.StatusCode;
           downloadHandler.data = await res.Content.ReadAsByteArrayAsync();
           if (!res.IsSuccessStatusCode) {
             isHttpError = true;
-            error = "HTTP/1.1 " + responseCode + " " + res.ReasonPhrase;
+            error = "HTTP/1.1 " + (int)res.StatusCode + " " + res.ReasonPhrase;
           }
         }
       } catch (Exception e) {

@@ -13,14 +13,12 @@ namespace UniRx.Async {
     public static UniTask CompletedTask => new UniTask(Task.CompletedTask);
     public Task AsTask() => task ?? Task.CompletedTask;
     public TaskAwaiter GetAwaiter() => AsTask().GetAwaiter();
-    public static async UniTask Delay(int millisecondsDelay) { await Task.Delay(millisecondsDelay); }
   }
 
   [AsyncMethodBuilder(typeof(UniTaskMethodBuilder<>))]
   public readonly struct UniTask<T> {
     readonly Task<T> task;
     public UniTask(Task<T> task) { this.task = task; }
-    public UniTask(T result) { task = Task.FromResult(result); }
     public Task<T> AsTask() => task ?? Task.FromResult(default(T));
     public TaskAwaiter<T> GetAwaiter() => AsTask().GetAwaiter();
   }

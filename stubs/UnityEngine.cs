@@ -132,9 +132,6 @@ namespace UnityEngine {
       set => localPosition = parent == null ? value : value - parent.position;
     }
 
-    public int childCount => children.Count;
-    public Transform GetChild(int index) => children[index];
-
     public void SetParent(Transform p) {
       parent?.children.Remove(this);
       parent = p;
@@ -157,7 +154,6 @@ namespace UnityEngine {
     public Vector3(float x, float y, float z = 0) { this.x = x; this.y = y; this.z = z; }
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-    public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
     public static bool operator ==(Vector3 a, Vector3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
     public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
     public override bool Equals(object o) => o is Vector3 v && v == this;
@@ -197,13 +193,12 @@ namespace UnityEngine {
 
   public class Sprite : Object {
     public Rect rect;
-    public Texture2D texture;
     public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) {
-      return new Sprite { texture = texture, rect = rect };
+      return new Sprite { rect = rect };
     }
     internal static Sprite FromFile(string path) {
       Texture2D t = Texture2D.FromPng(File.ReadAllBytes(path));
-      return t == null ? null : new Sprite { name = Path.GetFileNameWithoutExtension(path), texture = t, rect = new Rect(0, 0, t.width, t.height) };
+      return t == null ? null : new Sprite { name = Path.GetFileNameWithoutExtension(path), rect = new Rect(0, 0, t.width, t.height) };
     }
   }
 
@@ -242,9 +237,6 @@ namespace UnityEngine {
     public static void Log(object message) {
       Application.Emit("" + message, "", LogType.Log);
     }
-    public static void LogError(object message) {
-      Application.Emit("" + message, "", LogType.Error);
-    }
     public static void LogException(Exception e) {
       Application.Emit(e.GetType().Name + ": " + e.Message, e.StackTrace, LogType.Exception);
     }
@@ -254,13 +246,11 @@ namespace UnityEngine {
     static System.Random rnd = new System.Random();
     public static void InitState(int seed) { rnd = new System.Random(seed); }
     public static int Range(int min, int max) => max <= min ? min : rnd.Next(min, max);
-    public static float Range(float min, float max) => min + (float)rnd.NextDouble() * (max - min);
   }
 
   public static class PlayerPrefs {
     static readonly Dictionary<string, string> values = new Dictionary<string, string>();
     public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out string v) ? v : defaultValue;
-    public static void SetString(string key, string value) { values[key] = value; }
   }
 
   public static class Application {
@@ -315,7 +305,7 @@ namespace UnityEngine {
     }
   }
 
-  public enum KeyCode { None, Escape, UpArrow, DownArrow, LeftArrow, RightArrow, Space, Return }
+  public enum KeyCode { None, Escape, UpArrow, DownArrow }
 
   /// <summary>Mouse, wheel and keys, set by the host each frame.</summary>
   public static class Input {
@@ -324,7 +314,6 @@ namespace UnityEngine {
     public static bool mouseButton, mouseButtonDown, mouseButtonUp;
     public static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
     public static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-    public static bool GetMouseButton(int button) => button == 0 && mouseButton;
     public static bool GetMouseButtonDown(int button) => button == 0 && mouseButtonDown;
     public static bool GetMouseButtonUp(int button) => button == 0 && mouseButtonUp;
     public static bool GetKey(KeyCode key) => keys.Contains(key);

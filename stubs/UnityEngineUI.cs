@@ -19,7 +19,6 @@ namespace UnityEngine.UI {
   public class Text : Behaviour {
     public string text = "";
     public Color color = Color.white;
-    public int fontSize = 14;
   }
 
   public class Image : Behaviour {
@@ -36,12 +35,9 @@ namespace UnityEngine.UI {
     }
 
     public ButtonClickedEvent onClick = new ButtonClickedEvent();
-    public bool interactable = true;
 
     public void OnPointerClick(PointerEventData eventData) {
-      if (interactable) {
-        onClick.Invoke();
-      }
+      onClick.Invoke();
     }
 
     internal override Component Copy() {

@@ -14,5 +14,17 @@ namespace JinjaW.Tests {
       Assert.Equal(time + 0.2f, UnityEngine.Time.time, 3);
       Assert.StartsWith("unknown command", host.Run("jump"));
     }
+
+    [Fact]
+    public void QuitSavesWhatChanged() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      string dir = Game.NewSaveDir();
+      var host = Game.Start(dir);
+      BaseInfoManager.coin = 777;
+      host.Run("quit");
+      Assert.Contains("coinPanel: 777\n", Game.Start(dir).Run("screen"));
+    }
   }
 }
