@@ -66,5 +66,32 @@ namespace JinjaW.Tests {
       Assert.Equal(0, BaseInfoManager.checksum);
       Assert.Empty(BGMManager.Instance.played);
     }
+  
+    [Fact]
+    public void OlderMapFilesAreReadAsFixStorageReadsThem() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      string dir = Game.NewSaveDir();
+      Game.Start(dir);
+      string path = Path.Combine(dir, "1.jm");
+      byte[] v4 = File.ReadAllBytes(path);
+      foreach (int version in new[] { 3, 1 }) {
+        int arrays = version == 1 ? 6 : 8;
+        int dataLength = 0;
+        for (int i = 0; i < arrays; i++) {
+          dataLength += System.BitConverter.ToInt32(v4, 12 + 4 * i);
+        }
+        var file = new MemoryStream();
+        file.Write(new byte[] { (byte)'J', (byte)'M', (byte)version, 0, 0, 4, 40, 0 }); // two int16: 1024, 40
+        file.Write(v4, 12, 4 * arrays);
+        file.Write(v4, 44, dataLength);
+        File.WriteAllBytes(path, file.ToArray());
+        var host = Game.Start(dir, 0);
+        Assert.Equal(9, host.main.mapChips.Count(c => c.mo != null && c.mo.type == MapObject.TYPE_SHRINE && c.cz == 0));
+        Assert.Equal(3, host.main.mapChips.Count(c => c.mo != null && c.mo.isBuilding() && c.cx + c.cy + c.cz == 0));
+        Assert.Equal(version == 1 ? 0 : 6, MapManager.power);
+      }
+    }
   }
 }
