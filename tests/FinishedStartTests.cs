@@ -54,5 +54,19 @@ namespace JinjaW.Tests {
       Assert.Equal(-1, RouteManager.GetDirection(MTS, 30, 20, 2));
       Assert.InRange(RouteManager.GetDirection(MTS, 24, 26, 2), 0, 3);
     }
+  
+    [Fact]
+    public void WaterFlowsOnAndFallsToLowerGroundOnly() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      Main main = Game.Start(Game.NewSaveDir()).main;
+      main.PutMapObject(MapObjects.mapObjects["1_1_0"], 17, 24, 0); // lower ground beside map 1's edge
+      WaterManager.SetWaterSrc(2, 19, 24, 2, main);
+      Assert.True(WaterManager.waterReserves[Mci(18, 24, 2)] > 0);
+      Assert.True(WaterManager.waterReserves[Mci(17, 24, 1)] > 0);
+      Assert.Equal(0, WaterManager.waterReserves[Mci(17, 24, 2)]);
+      Assert.Equal(0, WaterManager.waterReserves[Mci(16, 24, 0)]);
+    }
   }
 }
