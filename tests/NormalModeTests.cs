@@ -169,5 +169,39 @@ namespace JinjaW.Tests {
       Assert.False(host.main.dailyBonusBtnR.activeSelf);
       Assert.Equal(Main.bgmKeys[Main.BGM_INDEX_BIRD], BGMManager.Instance.played[0]);
     }
+  
+    [Fact]
+    public void TutorialStepsEndWithThePut() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      var host = Game.Start();
+      Assert.Equal(1, FlagManager.GetTutorialStep());
+      Assert.True(host.main.tutorialArrow1.activeSelf);
+      host.Run("call StartStorageMode");
+      host.Run("click plate_3_1");
+      host.Run("frames 5");
+      Assert.Equal(TutorialManager.STEP_PUT, TutorialManager.tutorialStep);
+      Assert.False(host.main.tutorialArrow1.activeSelf);
+      Game.Tap(host, 20, 28, 2); // the tutorial's put goes to its own chip
+      host.Run("frames 5");
+      Assert.True(host.main.mapChips[23 + 24 * 32 + 2 * 1024].mo.isBuilding());
+      Assert.Equal(TutorialManager.STEP_DONE, FlagManager.GetTutorialStep());
+    }
+
+    [Fact]
+    public void ReviewIsAskedOnceAtLevelTen() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      var host = Game.Start();
+      BaseInfoManager.SetLevel(10);
+      host.Run("frames 2");
+      Assert.Equal(TextManager.Get(310), host.main.messageText.text);
+      host.Run("click messageBtn1");
+      host.Run("frames 2");
+      Assert.Equal(UiManager.STATE_OPENING, MessageWindow.state);
+      Assert.Equal(FlagManager.ON, FlagManager.GetReviewDone());
+    }
   }
 }
