@@ -1,3 +1,5 @@
+using UnityEngine.UI;
+
 namespace JinjaW {
   /// <summary>
   /// 建物ウィンドウ
@@ -19,6 +21,15 @@ namespace JinjaW {
       if (InputManager.Check(InputManager.EXIT)) {
         Close();
       }
+    }
+
+    /// <summary>
+    /// 対象の説明を表示する
+    /// </summary>
+    public static void Disp(string text) {
+      Main main = UiManager.main;
+      main.buildingPlate.GetComponent<Text>().text = text;
+      state = UiManager.SetActives(true, main.buildingPlate, main.buildingBlockPlate);
     }
 
     static void Close() {

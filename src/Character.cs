@@ -16,6 +16,8 @@ namespace JinjaW {
     public int number;
     public int direction;
     public bool isStop;
+    /// <summary>散歩ルート（RouteManager.TYPE_ENTER_TO_MAIN）をゴールまで歩く途中か</summary>
+    public bool isWalkRoute;
 
     /// <summary>
     /// ゲーム座標を設定し、表示位置を合わせる

@@ -54,7 +54,7 @@ namespace JinjaW {
     }
 
     /// <summary>
-    /// 止まっていないキャラを1秒に1チップ、歩ける隣へランダムに歩かせる
+    /// 止まっていないキャラを1秒に1チップ、散歩中はルートに沿って、他は歩ける隣へランダムに歩かせる
     /// </summary>
     public static void Update(float dTime, Main main) {
       if (!isWalking) {
@@ -70,6 +70,14 @@ namespace JinjaW {
           continue;
         }
         int x = (int)c.gamePos.x, y = (int)c.gamePos.y, z = (int)c.gamePos.z;
+        Vector3 next = RouteManager.GetNextPos(RouteManager.TYPE_ENTER_TO_MAIN, x, y, z);
+        c.isWalkRoute &= next.x >= 0 && next != c.gamePos; // ゴールかルート外で散歩を終える
+        if (c.isWalkRoute) {
+          c.direction = RouteManager.GetDirection(RouteManager.TYPE_ENTER_TO_MAIN, x, y, z);
+          SetSprite(c, main);
+          c.SetGamePos(next.x, next.y, next.z);
+          continue;
+        }
         List<int> ds = new List<int>();
         for (int d = 0; d < 4; d++) {
           if (RouteManager.isWalkable(x + DX[d], y + DY[d], z)) {

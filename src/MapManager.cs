@@ -248,6 +248,18 @@ namespace JinjaW {
     }
 
     /// <summary>
+    /// 移動ボタンで選んだオブジェクトをx,y,zに置く時、移動中をx,y,zにして元の起点を返す（移動中でなければnull）
+    /// </summary>
+    public static Vector3? TakeMoving(int x, int y, int z) {
+      int mci = main.selectedMapChipIndex;
+      if (main.currentMode != Main.EDIT_MODE || main.selectedStorageInfo != null || mci < 0 || main.mapChips[mci].mo != main.selectedMapObject) {
+        return null;
+      }
+      main.selectedMapChipIndex = x + y * Main.MAP_SIZE_X + z * MAP_SIZE;
+      return new Vector3(mci % Main.MAP_SIZE_X, mci / Main.MAP_SIZE_X % Main.MAP_SIZE_Y, mci / MAP_SIZE);
+    }
+
+    /// <summary>
     /// moをx,y,zに置けるか（全チップがマップ内で、空か移動中のオブジェクト（pbi &gt; 0）のもの）
     /// </summary>
     public static bool isPuttable(MapObject mo, int x, int y, int z, int pbi) {

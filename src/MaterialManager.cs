@@ -1,3 +1,5 @@
+using System;
+
 namespace JinjaW {
   /// <summary>
   /// 不在時の収入とレベルアップの必要数を計算する
@@ -18,6 +20,10 @@ namespace JinjaW {
     /// <summary>特殊型職員のレベルupに必要な石の数</summary>
     public static double GetLevelUpStoneNum() {
       return 1;
+    }
+    /// <summary>建物の作業・職員のレベルupにかかる時間（上がった後のレベル x 60秒）</summary>
+    public static TimeSpan GetLevelUpTime(int level) {
+      return TimeSpan.FromSeconds(60 * level);
     }
   }
 }

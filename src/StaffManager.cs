@@ -126,6 +126,22 @@ namespace JinjaW {
     }
 
     /// <summary>
+    /// 職員のレベルアップを始める（特殊型は石を払う。石が足りない・最大レベル・レベルアップ中なら何もしない）
+    /// </summary>
+    public static void StartLevelUp(int index) {
+      StaffInfo s = staffs[index];
+      int stone = staffMasters[s.staffNumber].staffType == 0 ? 0 : (int)MaterialManager.GetLevelUpStoneNum();
+      if (s.level >= s.maxLevel || s.isLevelUp == FlagManager.ON || FlagManager.GetStone() < stone) {
+        return;
+      }
+      FlagManager.SetStone(FlagManager.GetStone() - stone);
+      FlagManager.CheckAndSaveSync();
+      s.isLevelUp = FlagManager.ON;
+      s.levelUpEnd = DateTime.UtcNow + MaterialManager.GetLevelUpTime(s.level + 1);
+      Save();
+    }
+
+    /// <summary>
     /// 時間の過ぎたレベルアップを終える
     /// </summary>
     public static async UniTask Update(float dTime) {

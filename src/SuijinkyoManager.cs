@@ -16,6 +16,9 @@ namespace JinjaW {
     /// 水神鏡を配置する
     /// </summary>
     public static void Set(int x, int y, int z, int number, int direction, Main main) {
+      if (MapManager.TakeMoving(x, y, z) is Vector3 o) { // 移動：元の水神鏡を消す
+        Remove(number, (int)o.x, (int)o.y, (int)o.z, main, true);
+      }
       origins.RemoveAll(o => main.mapChips[(int)o.x + (int)o.y * Main.MAP_SIZE_X + (int)o.z * Main.MAP_SIZE_X * Main.MAP_SIZE_Y]?.mo?.isSuijinkyo() != true);
       main.PutMapObject(MapObjects.mapObjects["8_" + number + "_" + direction], x, y, z);
       origins.Add(new Vector3(x, y, z));

@@ -26,6 +26,7 @@ namespace JinjaW {
     static GameObject[][] parts;
     static int[] states = new int[10];
     static readonly string[] DRAW_MODE_NAMES = { "書く", "消す", "スライド", "ポイント" };
+    static readonly string[] TYPE_NAMES = { "", "地面", "段差", "建物", "木", "その他", "魔獣", "職員", "水神鏡", "神社" };
 
     /// <summary>
     /// 初期化(パーツを画面の大きさに合わせて配置)
@@ -87,6 +88,72 @@ namespace JinjaW {
         AddChip(main.reloadBtnPrefab, "reload_", key, pos + new Vector3(16, -40, 0)).GetComponent<Button>().onClick
           .AddListener(() => main.OnClickReloadBtn(mo, anim));
         i2++;
+      }
+      main.levelUpBtn.GetComponent<Button>().onClick.AddListener(OnClickLevelUpBtn);
+      main.moveBtn.GetComponent<Button>().onClick.AddListener(OnClickMoveBtn);
+      main.walkBtn.GetComponent<Button>().onClick.AddListener(OnClickWalkBtn);
+      main.infoBtn.GetComponent<Button>().onClick.AddListener(OnClickInfoBtn);
+    }
+
+    /// <summary>
+    /// レベルアップボタン（建物は大工の作業を、職員はレベルアップを始める）
+    /// </summary>
+    static void OnClickLevelUpBtn() {
+      TapObjectInfo t = main.tapObjectInfo;
+      if (t.chara != null && t.chara.charaType == Character.STAFF_TYPE) {
+        StaffManager.StartLevelUp(t.chara.detailNo);
+      } else if (t.mc != null && t.mc.mo.isBuilding() && !main.isLevelUpShort) {
+        WorkerManager.StartWork(t.mc);
+      }
+    }
+
+    /// <summary>
+    /// 移動ボタン（対象を選んだ編集モードにし、次の書き込みで移す。職員は移せない）
+    /// </summary>
+    static void OnClickMoveBtn() {
+      TapObjectInfo t = main.tapObjectInfo;
+      MapObject mo;
+      Vector3 p;
+      if (t.mc != null) {
+        mo = t.mc.mo;
+        p = t.mapPos - new Vector3(t.mc.cx, t.mc.cy, t.mc.cz);
+      } else if (t.isEnter || t.isSanpo) {
+        p = t.isEnter ? EnterManager.mapPos : SanpoManager.mapPos;
+        mo = MapObjects.mapObjects["5_" + (t.isEnter ? MapObject.NUM_ETC_ENTER + "_" + EnterManager.direction : MapObject.NUM_ETC_SANPO + "_" + SanpoManager.direction)];
+      } else {
+        return;
+      }
+      main.StartEditMode();
+      main.selectedMapObject = mo;
+      main.selectedStorageInfo = null;
+      main.selectedMapChipIndex = (int)p.x + (int)p.y * Main.MAP_SIZE_X + (int)p.z * Main.MAP_SIZE_X * Main.MAP_SIZE_Y;
+    }
+
+    /// <summary>
+    /// 散歩ボタン（職員が散歩先へのルートを歩く。散歩先が無ければ何もしない）
+    /// </summary>
+    static void OnClickWalkBtn() {
+      main.tapObjectInfo.chara.isWalkRoute = MapManager.objTypes[10] != 0;
+    }
+
+    /// <summary>
+    /// 情報ボタン（対象の種類のウィンドウに、種類と番号、建物・職員はレベル/最大レベルを表示する）
+    /// </summary>
+    static void OnClickInfoBtn() {
+      TapObjectInfo t = main.tapObjectInfo;
+      Character c = t.chara;
+      if (c != null && c.charaType == Character.STAFF_TYPE && main.currentMode != Main.BATTLE_MODE) {
+        StaffInfo s = StaffManager.staffs[c.detailNo];
+        StaffWindow.Disp(TYPE_NAMES[MapObject.TYPE_CHARA] + " " + c.number + " Lv " + s.level + "/" + s.maxLevel);
+      } else if (c != null) {
+        SmallWindow.Disp((c.charaType == Character.STAFF_TYPE ? TYPE_NAMES[MapObject.TYPE_CHARA] : c.charaType == Character.BEAST_TYPE ? TYPE_NAMES[MapObject.TYPE_BEAST] : "参拝者") + " " + c.number);
+      } else if (t.mc == null) {
+        EtcWindow.Disp(TYPE_NAMES[MapObject.TYPE_ETC] + " " + (t.isEnter ? MapObject.NUM_ETC_ENTER : MapObject.NUM_ETC_SANPO));
+      } else if (t.mc.mo.isBuilding() || t.mc.mo.isTree()) {
+        PutBuilding pb = PutBuildingManager.putBuildings[t.mc.pbi];
+        BuildingWindow.Disp(TYPE_NAMES[t.mc.mo.type] + " " + t.mc.mo.number + (t.mc.mo.isBuilding() ? " Lv " + pb.level + "/" + pb.maxLevel : ""));
+      } else {
+        EtcWindow.Disp(TYPE_NAMES[t.mc.mo.type] + " " + t.mc.mo.number);
       }
     }
 

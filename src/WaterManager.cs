@@ -75,6 +75,9 @@ namespace JinjaW {
     /// 水源を配置する
     /// </summary>
     public static void SetWaterSrc(int direction, int x, int y, int z, Main main) {
+      if (MapManager.TakeMoving(x, y, z) is Vector3 o) { // 移動：元の水源を消す
+        Remove(GetWaterSrcIndex((int)o.x, (int)o.y, (int)o.z), main);
+      }
       main.PutMapObject(MapObjects.mapObjects["5_3_" + direction], x, y, z);
       sources.Add(new int[] { direction, x, y, z });
       SetWaterReserves();

@@ -77,6 +77,26 @@ namespace JinjaW {
     }
 
     /// <summary>
+    /// 建物のレベルアップ作業を始め、費用を払う（最大レベル・作業中・空いている大工がいない時は何もしない）
+    /// </summary>
+    public static void StartWork(MapChip mc) {
+      PutBuilding pb = PutBuildingManager.putBuildings[mc.pbi];
+      if (pb.level >= pb.maxLevel || isWorking(BaseInfoManager.mapNumber, mc.pbi) || GetWorkerNum() == 0) {
+        return;
+      }
+      int mn = (int)MaterialManager.GetLevelUpMaterialNum(pb.level + 1, mc.mo.mog.grade);
+      if (mc.mo.mog.GetMaterialType() == MaterialOriginGrowth.MATERIAL_TYPE_PRAYER) {
+        BaseInfoManager.SetPrayer(BaseInfoManager.prayer - mn);
+      } else {
+        BaseInfoManager.SetCoin(BaseInfoManager.coin - mn);
+      }
+      BaseInfoManager.CheckAndSaveSync();
+      works.Add((BaseInfoManager.mapNumber, mc.pbi, (DateTime.UtcNow + MaterialManager.GetLevelUpTime(pb.level + 1)).Ticks));
+      Save();
+      BaseInfoManager.SetWorker(GetWorkerNum());
+    }
+
+    /// <summary>
     /// 今のマップの作業で終わったものの建物のレベルを上げ、大工を空ける
     /// </summary>
     public static async UniTask Update(float dTime) {

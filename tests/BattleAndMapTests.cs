@@ -72,6 +72,9 @@ namespace JinjaW.Tests {
       Assert.Equal(Character.STAFF_TYPE, m.tapObjectInfo.chara.charaType);
       Assert.True(m.infoBtn.activeSelf);
       Assert.False(m.moveBtn.activeSelf || m.walkBtn.activeSelf || m.levelUpBtn.activeSelf);
+      host.Run("click infoBtn");
+      Assert.Equal(UiManager.STATE_OPEN, SmallWindow.state);
+      Assert.Equal("職員 1", m.smallPlateText.GetComponent<UnityEngine.UI.Text>().text);
     }
 
     [Fact]

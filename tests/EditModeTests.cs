@@ -206,6 +206,32 @@ namespace JinjaW.Tests {
     }
 
     [Fact]
+    public void MoveButtonMovesTheObjectWithoutDoublingIt() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      string dir = Game.NewSaveDir();
+      var host = Game.Start(dir);
+      Game.Tap(host, 24, 30, 3); // tree 4_2
+      host.Run("click moveBtn");
+      host.Run("frames 10");
+      Assert.Equal(Main.EDIT_MODE, host.main.currentMode);
+      Game.Tap(host, 23, 26, 2);
+      host.Run("call StartNormalMode");
+      host.Run("frames 10");
+      Game.Tap(host, 19, 31, 2); // the water source
+      host.Run("click moveBtn");
+      host.Run("frames 10");
+      Game.Tap(host, 20, 27, 2);
+      host = Game.Start(dir);
+      Assert.Null(Chip(host, 24, 30, 2).mo);
+      Assert.True(Chip(host, 23, 26, 2).mo.isTree());
+      Assert.Null(Chip(host, 19, 31, 2).mo);
+      Assert.Equal(-1, WaterManager.GetWaterSrcIndex(19, 31, 2));
+      Assert.True(Chip(host, 20, 27, 2).mo.isWaterSrc());
+    }
+
+    [Fact]
     public void EscapeInTheStorageGoesBackToNormalMode() {
       if (Game.Isolated(this)) {
         return;

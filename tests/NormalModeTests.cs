@@ -134,27 +134,115 @@ namespace JinjaW.Tests {
     }
 
     [Fact]
-    public void AnEndedWorkRaisesItsBuilding() {
+    public void LevelUpButtonStartsAWorkThatEndsInALevel() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      string dir = Game.NewSaveDir();
+      var host = Game.Start(dir);
+      Game.Tap(host, 30, 23, 3); // 3_3 R coin, level 1: 80 coin
+      int pbi = host.main.tapObjectInfo.mc.pbi;
+      host.Run("click levelUpBtn");
+      Assert.Equal(20, BaseInfoManager.coin);
+      Assert.Contains("hammerPanel: 0/1\n", host.Run("screen"));
+      Game.Tap(host, 30, 23, 3);
+      Assert.Equal("作業中", Text(host.main.levelUpTypeIcon));
+      string worker = Path.Combine(dir, "worker.bytes");
+      byte[] work = File.ReadAllBytes(worker);
+      Assert.Equal(pbi, BitConverter.ToInt32(work, 4));
+      Assert.InRange(new DateTime(BitConverter.ToInt64(work, 8)) - DateTime.UtcNow, TimeSpan.FromSeconds(110), TimeSpan.FromSeconds(120));
+      BitConverter.GetBytes(DateTime.UtcNow.Ticks).CopyTo(work, 8); // its two minutes have passed
+      File.WriteAllBytes(worker, work);
+      Game.Start(dir);
+      Assert.Equal(2, PutBuildingManager.putBuildings[pbi].level);
+      Assert.Equal(2, BitConverter.ToInt32(File.ReadAllBytes(Path.Combine(dir, "pb_1.bytes")), pbi * 16 + 4));
+      Assert.Equal(20, BaseInfoManager.coin);
+      Assert.Equal(0, new FileInfo(worker).Length);
+    }
+
+    [Fact]
+    public void ShortLevelUpSpendsNothing() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      string dir = Game.NewSaveDir();
+      var host = Game.Start(dir);
+      Game.Tap(host, 26, 18, 3); // 3_2 N prayer, level 2: 90 prayer, none held
+      host.Run("click levelUpBtn");
+      Assert.False(File.Exists(Path.Combine(dir, "worker.bytes")));
+      Assert.Contains("hammerPanel: 1/1\n", host.Run("screen"));
+    }
+
+    static Character TapStaff(JinjaWHost.Host host, int staffType) {
+      Character[] staffs = CharacterManager.characters.Values.Where(c => c.charaType == Character.STAFF_TYPE).ToArray();
+      Character staff = staffs.First(c => StaffManager.staffMasters[StaffManager.staffs[c.detailNo].staffNumber].staffType == staffType);
+      foreach (Character c in staffs.Where(c => c != staff)) {
+        CharacterManager.Remove(c);
+      }
+      staff.isStop = true;
+      TapAt(host, staff.go.transform.position);
+      Assert.Same(staff, host.main.tapObjectInfo.chara);
+      return staff;
+    }
+
+    [Fact]
+    public void SpecialStaffLevelUpPaysStone() {
       if (Game.Isolated(this)) {
         return;
       }
       string dir = Game.NewSaveDir();
       Game.Start(dir);
-      using (BinaryWriter bw = new BinaryWriter(File.Create(Path.Combine(dir, "worker.bytes")))) {
-        bw.Write(1);
-        bw.Write(3);
-        bw.Write(DateTime.UtcNow.AddSeconds(-1).Ticks);
-        bw.Write(1);
-        bw.Write(2);
-        bw.Write(DateTime.UtcNow.AddHours(1).Ticks);
-      }
+      BaseInfoManager.jinjaLv = 10;
+      BaseInfoManager.CheckAndSaveSync();
+      FlagManager.SetReviewDone(FlagManager.ON);
+      FlagManager.CheckAndSaveSync();
       var host = Game.Start(dir);
-      Assert.Equal(2, PutBuildingManager.putBuildings[3].level);
-      Assert.Equal(16, new FileInfo(Path.Combine(dir, "worker.bytes")).Length);
-      Game.Tap(host, 26, 18, 3); // 3_2, still under way
-      Assert.Equal("作業中", Text(host.main.levelUpTypeIcon));
-      Assert.Equal(2, PutBuildingManager.putBuildings[2].level);
-      Assert.Equal(2, BitConverter.ToInt32(File.ReadAllBytes(Path.Combine(dir, "pb_1.bytes")), 3 * 16 + 4));
+      StaffInfo staff = StaffManager.staffs[TapStaff(host, 1).detailNo];
+      host.Run("click levelUpBtn");
+      Assert.Equal(FlagManager.OFF, staff.isLevelUp); // no stone
+      FlagManager.SetStone(1);
+      host.Run("click levelUpBtn");
+      Assert.Equal(FlagManager.ON, staff.isLevelUp);
+      Assert.InRange(staff.levelUpEnd - DateTime.UtcNow, TimeSpan.FromSeconds(110), TimeSpan.FromSeconds(120));
+      Game.Start(dir);
+      Assert.Equal(0, FlagManager.GetStone());
+      Assert.Contains(StaffManager.staffs, s => s.staffNumber == staff.staffNumber && s.isLevelUp == FlagManager.ON);
+    }
+
+    [Fact]
+    public void WalkButtonTakesTheStaffToTheSanpo() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      var host = Game.Start();
+      Character staff = TapStaff(host, 0);
+      host.Run("click walkBtn");
+      staff.isStop = false;
+      Vector3 d = SanpoManager.mapPos - staff.gamePos;
+      for (int i = 0; i < (Math.Abs(d.x) + Math.Abs(d.y) + 4) * 50 && staff.gamePos != SanpoManager.mapPos; i++) {
+        host.Frame();
+      }
+      Assert.Equal(SanpoManager.mapPos, staff.gamePos);
+    }
+
+    [Fact]
+    public void InfoButtonOpensTheWindowOfItsKind() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      var host = Game.Start();
+      Game.Tap(host, 30, 23, 3);
+      host.Run("click infoBtn");
+      Assert.Contains("buildingPlate: 建物 3 Lv 1/15\n", host.Run("screen"));
+      host.Run("key Escape");
+      Assert.Equal(UiManager.STATE_OPENING, BuildingWindow.state);
+      Game.Tap(host, 19, 31, 2); // the water source
+      host.Run("click infoBtn");
+      Assert.Contains("etcPlate: その他 3\n", host.Run("screen"));
+      host.Run("key Escape");
+      TapStaff(host, 0);
+      host.Run("click infoBtn");
+      Assert.Contains("staffPlate: 職員 1 Lv 1/15\n", host.Run("screen"));
     }
 
     [Fact]
