@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx.Async;
@@ -260,7 +261,7 @@ namespace JinjaW {
     }
 
     /// <summary>
-    /// moをx,y,zに置けるか（全チップがマップ内で、空か移動中のオブジェクト（pbi &gt; 0）のもの）
+    /// moをx,y,zに置けるか（全チップがマップ内で、空か移動中のオブジェクト（pbi &gt; 0）のもので、入り口・散歩先・魔獣の位置でない）
     /// </summary>
     public static bool isPuttable(MapObject mo, int x, int y, int z, int pbi) {
       if (x < 0 || y < 0 || z < 0 || x + mo.wx > Main.MAP_SIZE_X || y + mo.wy > Main.MAP_SIZE_Y || z + mo.wz > Main.MAP_SIZE_Z) {
@@ -270,13 +271,20 @@ namespace JinjaW {
         for (int cy = 0; cy < mo.wy; cy++) {
           for (int cx = 0; cx < mo.wx; cx++) {
             MapChip mc = main.mapChips[x + cx + (y + cy) * Main.MAP_SIZE_X + (z + cz) * MAP_SIZE];
-            if (mc.mo != null && !(pbi > 0 && mc.pbi == pbi)) {
+            if (mc.mo != null && !(pbi > 0 && mc.pbi == pbi) || isEtcOrBeastAt(mo, new Vector3(x + cx, y + cy, z + cz))) {
               return false;
             }
           }
         }
       }
       return true;
+    }
+
+    // 入り口・散歩先・魔獣（mapChipsに無い）がpに立っているか（置くのがその入り口・散歩先なら除く）
+    static bool isEtcOrBeastAt(MapObject mo, Vector3 p) {
+      return objTypes[0] != 0 && p == EnterManager.mapPos && !(mo.isEtc() && mo.number == MapObject.NUM_ETC_ENTER)
+        || objTypes[10] != 0 && p == SanpoManager.mapPos && !(mo.isEtc() && mo.number == MapObject.NUM_ETC_SANPO)
+        || CharacterManager.characters.Values.Any(c => c.charaType == Character.BEAST_TYPE && c.gamePos == p);
     }
 
     static MapChip GetChip(int x, int y, int z) {

@@ -88,9 +88,16 @@ namespace JinjaW {
       for (int i = 0; i < views.Length; i++) {
         views[i].SetActive(i == tab);
       }
-      foreach (StorageDisp disp in storageDispsList[tab]) {
+      List<StorageDisp> disps = new List<StorageDisp>(storageDispsList[tab]);
+      if (tab == 4) { // その他のタブには魔獣（戦闘の敵6_2を除く）・水神鏡・神社も並べる
+        disps.AddRange(storageDispsList[MapObject.TYPE_BEAST - 1]);
+        disps.RemoveAll(d => d.type == MapObject.TYPE_BEAST && d.number == 2);
+        disps.AddRange(storageDispsList[MapObject.TYPE_SUIJINKYO - 1]);
+        disps.AddRange(storageDispsList[MapObject.TYPE_SHRINE - 1]);
+      }
+      foreach (StorageDisp disp in disps) {
         StorageInfo info = StorageInfoManager.Get(disp.type, disp.number);
-        if (info.count <= 0) {
+        if (info.count <= 0 && (disp.type == StorageInfoManager.TYPE_BUILDING || disp.type == StorageInfoManager.TYPE_TREE)) { // 建物と木は持っているものだけ
           continue;
         }
         GameObject plate = Object.Instantiate(main.platePrefab);

@@ -93,6 +93,16 @@ namespace JinjaW {
       main.moveBtn.GetComponent<Button>().onClick.AddListener(OnClickMoveBtn);
       main.walkBtn.GetComponent<Button>().onClick.AddListener(OnClickWalkBtn);
       main.infoBtn.GetComponent<Button>().onClick.AddListener(OnClickInfoBtn);
+      main.editDeleteBtnIcon.GetComponent<Button>().onClick.AddListener(OnClickDrawModeBtn);
+    }
+
+    /// <summary>
+    /// 描画モードボタン（書く→消す→スライド→ポイント→書く）
+    /// </summary>
+    static void OnClickDrawModeBtn() {
+      main.currentDrawMode = (main.currentDrawMode + 1) % DRAW_MODE_NAMES.Length;
+      main.ChangeRectCursorColor(main.rectc, main.currentDrawMode);
+      ChangeEditDeleteBtnImage(main.currentDrawMode);
     }
 
     /// <summary>

@@ -96,7 +96,8 @@ namespace JinjaW.Tests {
       }
       string dir = Game.NewSaveDir();
       var host = Edit(dir, null);
-      host.main.currentDrawMode = Main.DRAW_MODE_DELETE;
+      host.Run("click editDeleteBtnIcon");
+      Assert.Equal("消す", host.main.editDeleteBtnIcon.GetComponent<UnityEngine.UI.Text>().text);
       int put = PutCount.counts[Grade.GR_N];
       Game.Tap(host, 25, 19, 2);
       Assert.Null(Chip(host, 25, 19, 2).mo);
@@ -118,32 +119,36 @@ namespace JinjaW.Tests {
         return;
       }
       var host = Edit(Game.NewSaveDir(), null);
-      host.main.currentDrawMode = Main.DRAW_MODE_DELETE;
+      host.Run("click editDeleteBtnIcon");
       PutBuildingManager.putBuildings[1].workerIndex = 1;
       Game.Tap(host, 25, 19, 2);
       Assert.Equal(TextManager.Get(263), host.main.messageText.text);
       Assert.Equal(1, Chip(host, 25, 19, 2).mo?.number ?? 0);
     }
 
-    static void Write(Host host, string key, int x, int y) {
-      host.main.selectedMapObject = MapObjects.mapObjects[key];
-      host.main.selectedStorageInfo = null;
+    static void Write(Host host, string tab, string plate, int x, int y) {
+      host.Run("call StartStorageMode");
+      host.Run("click " + tab);
+      Assert.Null(GameObject.Find("plate_6_2"));
+      host.Run("click " + plate);
+      host.Run("frames 10");
       Game.Tap(host, x, y, 2);
     }
 
     [Fact]
-    public void WriteModePutsEachKind() {
+    public void WriteModePutsEachKindChosenFromItsPlate() {
       if (Game.Isolated(this)) {
         return;
       }
       string dir = Game.NewSaveDir();
       var host = Edit(dir, null, true);
-      Write(host, "6_1_0", 19, 27);
-      Write(host, "5_3_1", 20, 27);
-      Write(host, "5_1_0", 19, 28);
-      Write(host, "5_2_0", 19, 29);
-      Write(host, "9_1_0", 24, 26);
-      Write(host, "8_1_0", 27, 22);
+      Write(host, "storageTab4", "plate_6_1", 19, 27);
+      Write(host, "storageTab4", "plate_5_3", 20, 27);
+      Write(host, "storageTab4", "plate_5_1", 19, 28);
+      Write(host, "storageTab4", "plate_5_2", 19, 29);
+      Write(host, "storageTab4", "plate_9_1", 24, 26);
+      Write(host, "storageTab4", "plate_8_1", 27, 22);
+      Write(host, "storageTab0", "plate_1_1", 23, 24);
       host = Game.Start(dir);
       Assert.Single(CharacterManager.characters.Values, c => c.charaType == Character.BEAST_TYPE);
       Assert.True(Chip(host, 20, 27, 2).mo.isWaterSrc());
@@ -151,6 +156,20 @@ namespace JinjaW.Tests {
       Assert.Equal(new Vector3(19, 29, 2), SanpoManager.mapPos);
       Assert.Equal(2, MapManager.objTypes[9]);
       Assert.True(Chip(host, 28, 23, 3).mo.isSuijinkyo());
+      Assert.True(Chip(host, 23, 24, 2).isGround());
+    }
+
+    [Fact]
+    public void NothingIsPutOnTheEntersChip() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      string dir = Game.NewSaveDir();
+      var host = Edit(dir, "plate_3_1", true);
+      Game.Tap(host, 29, 29, 2);
+      Assert.Equal(1, RedRects());
+      Assert.Null(Chip(host, 29, 29, 2).mo);
+      Assert.Equal(2, Game.StorageCount(dir, 3, 1));
     }
 
     [Fact]
@@ -162,7 +181,7 @@ namespace JinjaW.Tests {
       var host = Edit(dir, null);
       CharacterManager.Set(19, 27, 2, 1, 0, host.main);
       SuijinkyoManager.Set(27, 22, 2, 1, 0, host.main);
-      host.main.currentDrawMode = Main.DRAW_MODE_DELETE;
+      host.Run("click editDeleteBtnIcon");
       foreach (var p in new[] { (19, 27), (27, 22), (19, 31), (29, 29), (29, 20), (20, 20) }) {
         Game.Tap(host, p.Item1, p.Item2, 2);
       }
@@ -179,7 +198,9 @@ namespace JinjaW.Tests {
         return;
       }
       var host = Edit(Game.NewSaveDir(), null);
-      host.main.currentDrawMode = Main.DRAW_MODE_POINT;
+      for (int i = 0; i < 3; i++) {
+        host.Run("click editDeleteBtnIcon");
+      }
       Game.Tap(host, 23, 24, 2);
       Assert.Equal(new Vector3(23, 24, 2), RouteManager.GetNextPos(RouteManager.TYPE_ENTER_TO_MAIN, 23, 24, 2));
       Assert.Equal(0, RouteManager.GetDirection(RouteManager.TYPE_ENTER_TO_MAIN, 22, 24, 2));
@@ -192,7 +213,8 @@ namespace JinjaW.Tests {
       }
       string dir = Game.NewSaveDir();
       var host = Edit(dir, null);
-      host.main.currentDrawMode = Main.DRAW_MODE_SLIDE;
+      host.Run("click editDeleteBtnIcon");
+      host.Run("click editDeleteBtnIcon");
       Vector3 staff = CharacterManager.characters[0].gamePos;
       host.Run("drag 400 300 400 -300");
       Vector3 d = EnterManager.mapPos - new Vector3(29, 29, 2);
