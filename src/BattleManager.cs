@@ -109,6 +109,7 @@ namespace JinjaW {
       } else {
         level = enemyLevel + 1;
         FlagManager.SetEventLevel(eventNumber, level);
+        FlagManager.SetGeneEventNumber(eventNumber);
         FlagManager.CheckAndSaveSync();
         BaseInfoManager.geneLevel = level;
         BaseInfoManager.CheckAndSaveSync();

@@ -1,3 +1,6 @@
+using UnityEngine;
+using UnityEngine.UI;
+
 namespace JinjaW {
   /// <summary>
   /// バトル速度設定ウィンドウ
@@ -6,9 +9,15 @@ namespace JinjaW {
     public static int state;
 
     /// <summary>
-    /// 初期化(非表示)
+    /// 初期化(非表示、速度ボタンと選択ボタンの登録)
     /// </summary>
     public static void Init(Main main) {
+      main.speedBtnText.GetComponent<Button>().onClick.AddListener(() => state = UiManager.SetActives(true, main.configSpeedPlate, main.configSpeedBlockPlate));
+      GameObject[] btns = { main.configSpeedSubBtn1, main.configSpeedSubBtn2, main.configSpeedSubBtn3, main.configSpeedSubBtn4 };
+      for (int i = 0; i < btns.Length; i++) {
+        int index = i;
+        btns[i].GetComponent<Button>().onClick.AddListener(() => OnClickSpeedBtn(index));
+      }
       Close();
     }
 
@@ -19,6 +28,21 @@ namespace JinjaW {
       if (InputManager.Check(InputManager.EXIT)) {
         Close();
       }
+    }
+
+    /// <summary>
+    /// 戦闘速度を選び、保存して表示する
+    /// </summary>
+    static void OnClickSpeedBtn(int index) {
+      Main main = UiManager.main;
+      FlagManager.SetBattleSpeedIndex(index);
+      FlagManager.CheckAndSaveSync();
+      main.battleSpeed = BattleManager.battleSpeeds[index];
+      if (main.currentMode == Main.BATTLE_MODE) {
+        main.gameSpeed = main.battleSpeed;
+      }
+      main.speedBtnText.text = "x" + main.battleSpeed;
+      Close();
     }
 
     static void Close() {

@@ -112,6 +112,14 @@ namespace JinjaW {
     public static int GetGeneEventNumber() {
       return flags[GENE_EVENT];
     }
+    /// <summary>遺伝子を得たイベント番号を設定する</summary>
+    public static void SetGeneEventNumber(int eventNumber) {
+      flags[GENE_EVENT] = eventNumber;
+    }
+    /// <summary>戦闘速度のインデックスを設定する</summary>
+    public static void SetBattleSpeedIndex(int index) {
+      flags[BATTLE_SPEED] = index;
+    }
     /// <summary>イベント（1..3）のレベル</summary>
     public static int GetEventLevel(int eventNumber) {
       return flags[EVENT_LEVEL + eventNumber - 1];

@@ -45,9 +45,6 @@ namespace JinjaW {
       now = time;
       msPosPre = msPos;
       msPos = Input.mousePosition;
-      if (time < waitEnd) {
-        return;
-      }
       if (Input.GetMouseButtonDown(0)) {
         codes.Add(MD_TAP);
         isDown = true;
@@ -72,6 +69,9 @@ namespace JinjaW {
       AddKey(KeyCode.DownArrow, ARROW_DOWN, ARROW_DOWN_HOLD);
       if (Input.GetKeyDown(KeyCode.Escape)) {
         codes.Add(EXIT);
+      }
+      if (time < waitEnd) { // 待ちの間もボタンの状態は追い、入力コードは捨てる
+        codes.Clear();
       }
     }
 

@@ -223,6 +223,7 @@ namespace JinjaW {
       }
       CalcPower();
       InitVisibles();
+      StaffManager.PlaceStaffs();
       isLoading = false;
     }
 

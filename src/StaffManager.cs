@@ -88,6 +88,13 @@ namespace JinjaW {
         }
       }
       Save();
+      PlaceStaffs();
+    }
+
+    /// <summary>
+    /// キャラのいない職員をマップの歩ける場所に置く
+    /// </summary>
+    public static void PlaceStaffs() {
       for (int i = 0; i < staffs.Count; i++) {
         bool has = false;
         foreach (Character c in CharacterManager.characters.Values) {

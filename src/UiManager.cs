@@ -59,7 +59,7 @@ namespace JinjaW {
         EndParts(i);
       }
       SetActives(false, main.blockPlate, main.messagePlate, main.savePlate, main.errorPlate, main.mapSelector,
-        main.storageParts, main.staffListParts, main.shopParts, main.shopBlockPlate, main.creditParts, main.creditBlockPlate,
+        main.storageParts, main.staffListParts, main.staffListBlockPlate, main.shopParts, main.shopBlockPlate, main.creditParts, main.creditBlockPlate,
         main.battleLevelUpPlate, main.tutorialArrow1, main.tutorialArrow2, main.tutorialArrow3, main.tutorialArrow4,
         main.dailyBonusBtnR, main.presentBoxBtnR, main.eventBtnR, main.smallPlate, main.smallBlockPlate,
         main.staffPlate, main.staffBlockPlate, main.buildingPlate, main.buildingBlockPlate, main.etcPlate, main.etcBlockPlate,

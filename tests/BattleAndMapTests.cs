@@ -55,6 +55,24 @@ namespace JinjaW.Tests {
       Game.Start(dir);
       Assert.Equal(3, BaseInfoManager.geneLevel);
       Assert.Equal(3, FlagManager.GetEventLevel(1));
+      Assert.Equal(1, FlagManager.GetGeneEventNumber());
+    }
+
+    [Fact]
+    public void SpeedButtonChoosesTheBattleSpeed() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      string dir = Game.NewSaveDir();
+      var host = Game.Start(dir);
+      host.Run("call StartBattleMode 0");
+      host.Run("click speedBtnText");
+      Assert.True(host.main.configSpeedPlate.activeSelf);
+      host.Run("click configSpeedSubBtn3");
+      Assert.False(host.main.configSpeedPlate.activeSelf);
+      Assert.Equal(4, host.main.gameSpeed);
+      Assert.Equal("x4", host.main.speedBtnText.text);
+      Assert.Equal(4, Game.Start(dir).main.battleSpeed);
     }
 
     [Fact]
@@ -106,6 +124,7 @@ namespace JinjaW.Tests {
         return;
       }
       var host = Game.Start(Game.NewSaveDir());
+      Assert.False(host.main.staffListBlockPlate.activeSelf);
       host.Run("call StartStaffMode");
       Assert.True(host.main.staffListParts.activeSelf);
       Assert.Equal("Lv 1/15", GameObject.Find("staff_0").GetComponent<UnityEngine.UI.Text>().text);
@@ -139,6 +158,7 @@ namespace JinjaW.Tests {
       Assert.Equal(1, BaseInfoManager.mapNumber);
       Assert.Equal(map1, File.ReadAllBytes(Path.Combine(dir, "1.jm")));
       Assert.Contains(host.main.mapChips, c => c.mo != null && c.mo.type == MapObject.TYPE_SHRINE && c.go != null);
+      Assert.Single(Charas(Character.STAFF_TYPE));
       Assert.Contains("powerPanel: 6\n", host.Run("screen"));
       Game.Start(dir);
       Assert.Equal(1, BaseInfoManager.mapNumber);

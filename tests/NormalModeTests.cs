@@ -79,6 +79,23 @@ namespace JinjaW.Tests {
       Assert.Contains("coinPanel: " + BaseInfoManager.coin + "\n", host.Run("screen"));
     }
 
+    [Fact]
+    public void ReleaseDuringAnInputWaitEndsTheDrag() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      var host = Game.Start();
+      host.Run("mouse 400 300");
+      host.Run("down");
+      host.Run("call StartNormalMode");
+      host.Run("up");
+      Vector3 cam = host.main.mainCamera.transform.position;
+      host.Run("frames 10");
+      host.Run("mouse 300 200");
+      host.Run("frames 10");
+      Assert.Equal(cam, host.main.mainCamera.transform.position);
+    }
+
     static JinjaWHost.Host Restart(string dir, Action change) {
       Game.Start(dir);
       change();
@@ -246,16 +263,22 @@ namespace JinjaW.Tests {
     }
 
     [Fact]
-    public void DailyBonusMarkAndBirdBgm() {
+    public void DailyBonusIsGivenOnceADayAndBirdBgm() {
       if (Game.Isolated(this)) {
         return;
       }
-      var host = Restart(Game.NewSaveDir(), () => BaseInfoManager.lastDailyTime = DateTime.UtcNow.AddDays(-1));
+      string dir = Game.NewSaveDir();
+      var host = Restart(dir, () => BaseInfoManager.lastDailyTime = DateTime.UtcNow.AddDays(-1));
       Assert.True(host.main.dailyBonusBtnR.activeSelf);
-      BaseInfoManager.lastDailyTime = DateTime.UtcNow;
+      int coin = BaseInfoManager.coin;
+      host.Run("click dailyBonusBtnR");
+      Assert.Equal("300", host.main.dailyText1.text); // an hour of addCoin 5 a minute
+      host.Run("click dailyBtn");
       host.Run("frames 2");
-      Assert.False(host.main.dailyBonusBtnR.activeSelf);
+      Assert.False(host.main.dailyBonusBtnR.activeSelf || host.main.dailyPlate.activeSelf);
+      Assert.Equal(coin + 300, BaseInfoManager.coin);
       Assert.Equal(Main.bgmKeys[Main.BGM_INDEX_BIRD], BGMManager.Instance.played[0]);
+      Assert.False(Game.Start(dir).main.dailyBonusBtnR.activeSelf);
     }
   
     [Fact]
