@@ -47,6 +47,7 @@ namespace JinjaWHost {
     public readonly Main main;
     readonly FrameContext context = new FrameContext();
     readonly List<FieldInfo> sceneFields = new List<FieldInfo>();
+    readonly HashSet<GameObject> sceneObjects = new HashSet<GameObject>();
 
     public Host(string saveDir, string assetsDir = null) {
       Directory.CreateDirectory(saveDir);
@@ -56,11 +57,12 @@ namespace JinjaWHost {
       Screen.height = 600;
       SynchronizationContext.SetSynchronizationContext(context);
       main = new GameObject("Main").AddComponent<Main>();
-      foreach (FieldInfo f in typeof(Main).GetFields(BindingFlags.Instance | BindingFlags.Public)) {
+      foreach (FieldInfo f in typeof(Main).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)) {
         if (f.FieldType != typeof(GameObject) && f.FieldType != typeof(Text) && f.FieldType != typeof(Canvas)) {
           continue;
         }
         GameObject go = new GameObject(f.Name);
+        sceneObjects.Add(go);
         go.AddComponent<Text>();
         go.AddComponent<Image>();
         go.AddComponent<SpriteRenderer>();
@@ -249,7 +251,7 @@ namespace JinjaWHost {
       return "";
     }
 
-    /// <summary>Each active field object of Main with its text.</summary>
+    /// <summary>Each active field object of Main with its text, then each active object made at run time that has a text.</summary>
     string ScreenText() {
       StringBuilder sb = new StringBuilder();
       foreach (FieldInfo f in sceneFields) {
@@ -257,6 +259,12 @@ namespace JinjaWHost {
         GameObject go = c != null ? c.gameObject : (GameObject)f.GetValue(main);
         if (go.activeInHierarchy && !(c is Behaviour b && !b.enabled)) {
           sb.Append(f.Name).Append(": ").Append(go.GetComponent<Text>().text).Append('\n');
+        }
+      }
+      foreach (GameObject go in GameObject.all) {
+        Text t = go.GetComponent<Text>();
+        if (!sceneObjects.Contains(go) && go.activeInHierarchy && t != null && t.text != "") {
+          sb.Append(go.name).Append(": ").Append(t.text).Append('\n');
         }
       }
       return sb.ToString();

@@ -16,6 +16,16 @@ namespace JinjaW.Tests {
     }
 
     [Fact]
+    public void ScreenShowsAStoragePlatesCount() {
+      if (Game.Isolated(this)) {
+        return;
+      }
+      var host = Game.Start();
+      host.Run("call StartStorageMode");
+      Assert.Contains("plate_3_1: 2\n", host.Run("screen"));
+    }
+
+    [Fact]
     public void QuitSavesWhatChanged() {
       if (Game.Isolated(this)) {
         return;
