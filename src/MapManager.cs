@@ -151,7 +151,7 @@ namespace JinjaW {
     }
 
     /// <summary>
-    /// マップを読み込み、各オブジェクトを配置し、配置数・力を数える（ファイルが無ければ空のマップ）
+    /// マップを読み込み、各オブジェクトとキャラのいない職員を配置し、配置数・力を数える（ファイルが無ければ空のマップ）
     /// </summary>
     public static async UniTask LoadMapFromLocal(MapChip[] mapChips, short mapNumber) {
       isLoading = true;
