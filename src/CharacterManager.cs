@@ -70,13 +70,15 @@ namespace JinjaW {
           continue;
         }
         int x = (int)c.gamePos.x, y = (int)c.gamePos.y, z = (int)c.gamePos.z;
-        Vector3 next = RouteManager.GetNextPos(RouteManager.TYPE_ENTER_TO_MAIN, x, y, z);
-        c.isWalkRoute &= next.x >= 0 && next != c.gamePos; // ゴールかルート外で散歩を終える
         if (c.isWalkRoute) {
-          c.direction = RouteManager.GetDirection(RouteManager.TYPE_ENTER_TO_MAIN, x, y, z);
-          SetSprite(c, main);
-          c.SetGamePos(next.x, next.y, next.z);
-          continue;
+          Vector3 next = RouteManager.GetNextPos(RouteManager.TYPE_ENTER_TO_MAIN, x, y, z);
+          c.isWalkRoute = next.x >= 0 && next != c.gamePos; // ゴールかルート外で散歩を終える
+          if (c.isWalkRoute) {
+            c.direction = RouteManager.GetDirection(RouteManager.TYPE_ENTER_TO_MAIN, x, y, z);
+            SetSprite(c, main);
+            c.SetGamePos(next.x, next.y, next.z);
+            continue;
+          }
         }
         List<int> ds = new List<int>();
         for (int d = 0; d < 4; d++) {

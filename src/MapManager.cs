@@ -94,7 +94,10 @@ namespace JinjaW {
       PutBuildingManager.SaveToLocalSync();
     }
 
-    static int ToMci(Vector3 p) {
+    /// <summary>
+    /// マップ座標のチップのインデックス
+    /// </summary>
+    public static int ToMci(Vector3 p) {
       return (int)p.x + (int)p.y * Main.MAP_SIZE_X + (int)p.z * MAP_SIZE;
     }
 

@@ -123,12 +123,12 @@ namespace JinjaW {
     static void OnClickMoveBtn() {
       TapObjectInfo t = main.tapObjectInfo;
       MapObject mo;
-      Vector3 p;
+      int mci;
       if (t.mc != null) {
         mo = t.mc.mo;
-        p = t.mapPos - new Vector3(t.mc.cx, t.mc.cy, t.mc.cz);
+        mci = t.GetOriginMci();
       } else if (t.isEnter || t.isSanpo) {
-        p = t.isEnter ? EnterManager.mapPos : SanpoManager.mapPos;
+        mci = MapManager.ToMci(t.isEnter ? EnterManager.mapPos : SanpoManager.mapPos);
         mo = MapObjects.mapObjects["5_" + (t.isEnter ? MapObject.NUM_ETC_ENTER + "_" + EnterManager.direction : MapObject.NUM_ETC_SANPO + "_" + SanpoManager.direction)];
       } else {
         return;
@@ -136,7 +136,7 @@ namespace JinjaW {
       main.StartEditMode();
       main.selectedMapObject = mo;
       main.selectedStorageInfo = null;
-      main.selectedMapChipIndex = (int)p.x + (int)p.y * Main.MAP_SIZE_X + (int)p.z * Main.MAP_SIZE_X * Main.MAP_SIZE_Y;
+      main.selectedMapChipIndex = mci;
     }
 
     /// <summary>
