@@ -207,7 +207,7 @@ namespace JinjaWHost {
 
     /// <summary>A UI click: the IPointerClickHandlers of the object, or of its nearest parent that has one.</summary>
     string Click(string name) {
-      GameObject go = GameObject.Find(name);
+      GameObject go = GameObject.all.Find(g => g.name == name && g.activeInHierarchy); // Unity's event system clicks only shown objects
       if (go == null) {
         return "no object: " + name + "\n";
       }

@@ -28,14 +28,14 @@ namespace JinjaW {
     }
 
     /// <summary>
-    /// 留守の間のコインと祈りを表示する
+    /// 留守の間のコインと祈りを表示する（まだ受け取っていない分に足す）
     /// </summary>
     public static void Disp(int coin, int prayer) {
       Main main = UiManager.main;
-      AbsenceWindow.coin = coin;
-      AbsenceWindow.prayer = prayer;
-      main.absenceText1.text = "" + coin;
-      main.absenceText2.text = "" + prayer;
+      AbsenceWindow.coin += coin;
+      AbsenceWindow.prayer += prayer;
+      main.absenceText1.text = "" + AbsenceWindow.coin;
+      main.absenceText2.text = "" + AbsenceWindow.prayer;
       state = UiManager.SetActives(true, main.absencePlate);
     }
 

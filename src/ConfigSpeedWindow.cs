@@ -9,7 +9,7 @@ namespace JinjaW {
     public static int state;
 
     /// <summary>
-    /// 初期化(非表示、速度ボタンと選択ボタンの登録)
+    /// 初期化(非表示、速度ボタンに保存した速度を表示、選択ボタンの登録)
     /// </summary>
     public static void Init(Main main) {
       main.speedBtnText.GetComponent<Button>().onClick.AddListener(() => state = UiManager.SetActives(true, main.configSpeedPlate, main.configSpeedBlockPlate));
@@ -18,6 +18,7 @@ namespace JinjaW {
         int index = i;
         btns[i].GetComponent<Button>().onClick.AddListener(() => OnClickSpeedBtn(index));
       }
+      main.speedBtnText.text = "x" + main.battleSpeed;
       Close();
     }
 

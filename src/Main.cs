@@ -1029,7 +1029,7 @@ namespace JinjaW {
       }
 
       // LastDailyTime が昨日以前の場合は、赤丸を表示
-      if (BaseInfoManager.lastDailyTime.Day != DateTime.UtcNow.Day) { // 1日毎にリセットするので、年月は見ない
+      if (BaseInfoManager.lastDailyTime.Date != DateTime.UtcNow.Date) { // 1日毎にリセットする（月日の同じ日に戻っても見逃さないよう、年月も見る）
         if (!dailyBonusBtnR.activeSelf) {
           dailyBonusBtnR.SetActive(true);
         }
@@ -1040,7 +1040,7 @@ namespace JinjaW {
       }
 
       // TimeManager.GetLastHooh() が昨日以前の場合は、回数を0クリア
-      if (TimeManager.GetLastHooh().Day != DateTime.UtcNow.Day) { // 1日毎にリセットするので、年月は見ない
+      if (TimeManager.GetLastHooh().Date != DateTime.UtcNow.Date) { // 1日毎にリセットする（月日の同じ日に戻っても見逃さないよう、年月も見る）
 
         Debug.Log("TimeManager.GetLastHooh().Day = " + TimeManager.GetLastHooh().Day);
         Debug.Log("DateTime.UtcNow.Day = " + DateTime.UtcNow.Day);
@@ -1062,7 +1062,7 @@ namespace JinjaW {
       }
 
       // TimeManager.GetLastEventTicket() が昨日以前の場合は、チケットを補充し、動画の回数を0クリア
-      if (TimeManager.GetLastEventTicket().Day != DateTime.UtcNow.Day) { // 1日毎にリセットするので、年月は見ない
+      if (TimeManager.GetLastEventTicket().Date != DateTime.UtcNow.Date) { // 1日毎にリセットする（月日の同じ日に戻っても見逃さないよう、年月も見る）
         TimeManager.SetLastEventTicket(DateTime.UtcNow);
         TimeManager.CheckAndSaveSync();
         FlagManager.SetEventTicketF(1);
@@ -1299,6 +1299,7 @@ namespace JinjaW {
           }
           if (isShort) {
             UiManager.SetLevelUpMaterialNumber(mn, denominationType, -1);
+            isLevelUpShort = false;
           }
         }
       }
@@ -1457,7 +1458,9 @@ namespace JinjaW {
                     selectedStorageInfo = null;
                   }
                 } else {
-                  if (selectedMapChipIndex >= 0) {
+                  if (selectedMapChipIndex >= 0 && mapChips[selectedMapChipIndex].mo != selectedMapObject) {
+                    isMaxOver = true; // 移動元にもう無い（削除・地域の切替の後）：置かない
+                  } else if (selectedMapChipIndex >= 0) {
                     deletePutBuildingIndex = RemoveMapObject(selectedMapChipIndex);
                     selectedMapChipIndex = (int)cursorMapPos.x + (int)cursorMapPos.y * MAP_SIZE_X + (int)cursorMapPos.z * MAP_SIZE_X * MAP_SIZE_Y;
                     PutBuildingManager.putBuildings[deletePutBuildingIndex].mci = selectedMapChipIndex;
@@ -2454,6 +2457,8 @@ namespace JinjaW {
         WaterManager.MoveWaterSrc(x, y, 0);
         CharacterManager.MoveAll(x, y, 0);
         EnterManager.Move(x, y, 0);
+        SanpoManager.Move(x, y, 0);
+        AnimationManager.ClearAnimationTargets();
         ShrineManager.Move(x, y, 0, this);
         MapManager.InitVisibles();
         MapRect.SetRectsZ(baseZ);
@@ -2848,6 +2853,7 @@ namespace JinjaW {
       WaterManager.Stop(this);
       MapRect.SetRectsZ(baseZ);
       MapRect.ChangeRectDisp(true);
+      MapRect.ClearRedRect();
       WorkerManager.ClearTimePlate();
       currentDrawMode = DRAW_MODE_WRITE;
       ChangeRectCursorColor(rectc, currentDrawMode);
@@ -2983,7 +2989,7 @@ namespace JinjaW {
       byte[] directionArr = new byte[MAP_SIZE_3];
       byte[][] arrs = { typeArr, numberArr, null, objTypeArr, objNumberArr, directionArr, null, null };
 
-      for (int mus = 1; mus <= 2; mus++) {
+      for (int mus = 1; mus <= 20; mus++) {
         string path = System.IO.Path.Combine(Application.persistentDataPath, "" + mus) + ".jm";
         try {
           using (System.IO.FileStream fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)) {

@@ -37,6 +37,14 @@ namespace JinjaW {
       Save();
     }
 
+    /// <summary>
+    /// 散歩先を移動する
+    /// </summary>
+    public static void Move(int x, int y, int z) {
+      mapPos = mapPos + new Vector3(x, y, z);
+      go.transform.position = Main.MapToWorld((int)mapPos.x, (int)mapPos.y, (int)mapPos.z, Main.OBJ_SANPO);
+    }
+
     static void Save() {
       if (UiManager.main.currentMode == Main.EDIT_MODE) {
         MapManager.SaveMapToLocal();

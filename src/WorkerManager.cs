@@ -49,7 +49,7 @@ namespace JinjaW {
     /// 空いている大工の数
     /// </summary>
     public static int GetWorkerNum() {
-      return Math.Max(0, GetMaxWorkerNum() - works.Count);
+      return Math.Max(0, GetMaxWorkerNum() - works.FindAll(w => w.end > DateTime.UtcNow.Ticks).Count); // 終わった作業の大工は、他のマップのものでも空いている
     }
 
     /// <summary>
@@ -77,7 +77,7 @@ namespace JinjaW {
     }
 
     /// <summary>
-    /// 建物のレベルアップ作業を始め、費用を払う（最大レベル・作業中・空いている大工がいない時は何もしない）
+    /// 建物のレベルアップ作業を始め、費用を払う（最大レベル・作業中・空いている大工がいない・費用が足りない時は何もしない）
     /// </summary>
     public static void StartWork(MapChip mc) {
       PutBuilding pb = PutBuildingManager.putBuildings[mc.pbi];
@@ -85,6 +85,9 @@ namespace JinjaW {
         return;
       }
       int mn = (int)MaterialManager.GetLevelUpMaterialNum(pb.level + 1, mc.mo.mog.grade);
+      if (mn > (mc.mo.mog.GetMaterialType() == MaterialOriginGrowth.MATERIAL_TYPE_PRAYER ? BaseInfoManager.prayer : BaseInfoManager.coin)) {
+        return;
+      }
       if (mc.mo.mog.GetMaterialType() == MaterialOriginGrowth.MATERIAL_TYPE_PRAYER) {
         BaseInfoManager.SetPrayer(BaseInfoManager.prayer - mn);
       } else {
@@ -123,8 +126,8 @@ namespace JinjaW {
       }
       if (changed) {
         Save();
-        BaseInfoManager.SetWorker(GetWorkerNum());
       }
+      BaseInfoManager.SetWorker(GetWorkerNum());
     }
   }
 }

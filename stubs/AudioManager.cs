@@ -17,7 +17,7 @@ namespace KanKikuchi.AudioManager {
       Debug.Log(GetType().Name + " play " + path);
     }
 
-    public bool IsPlaying() => played.Count > 0 && !paused;
+    public bool IsPlaying() => played.Count > 0; // a paused player still counts as playing: Main.Update starts no other BGM meanwhile
     public void Pause() { paused = true; }
     public void UnPause() { paused = false; }
   }
