@@ -72,7 +72,9 @@ namespace JinjaW.Tests {
       Assert.False(host.main.configSpeedPlate.activeSelf);
       Assert.Equal(4, host.main.gameSpeed);
       Assert.Equal("x4", host.main.speedBtnText.text);
-      Assert.Equal(4, Game.Start(dir).main.battleSpeed);
+      host = Game.Start(dir);
+      host.Run("call StartBattleMode 0");
+      Assert.Equal("x4", host.main.speedBtnText.text);
     }
 
     [Fact]
@@ -136,13 +138,6 @@ namespace JinjaW.Tests {
       Assert.Null(GameObject.Find("staff_0"));
     }
 
-    /// <summary>Frames until the map read on other threads has ended in normal mode.</summary>
-    static void Loaded(JinjaWHost.Host host) {
-      for (int i = 0; i < 500 && host.main.currentMode != Main.NORMAL_MODE; i++) {
-        host.Frame();
-      }
-    }
-
     [Fact]
     public void MapSelectorSwitchesMapsAndKeepsThem() {
       if (Game.Isolated(this)) {
@@ -154,14 +149,14 @@ namespace JinjaW.Tests {
       host.Run("call StartSelectMapMode mapSelector");
       Assert.True(host.main.mapSelector.activeSelf);
       host.Run("click map_number_2");
-      Loaded(host);
+      Game.Loaded(host);
       Assert.False(host.main.mapSelector.activeSelf);
       Assert.Equal(2, BaseInfoManager.mapNumber);
       Assert.DoesNotContain(host.main.mapChips, c => c.mo != null);
       Assert.Contains("powerPanel: 0\n", host.Run("screen"));
       host.Run("call StartSelectMapMode mapSelector");
       host.Run("click map_number_1");
-      Loaded(host);
+      Game.Loaded(host);
       Assert.Equal(1, BaseInfoManager.mapNumber);
       Assert.Equal(map1, File.ReadAllBytes(Path.Combine(dir, "1.jm")));
       Assert.Contains(host.main.mapChips, c => c.mo != null && c.mo.type == MapObject.TYPE_SHRINE && c.go != null);

@@ -41,6 +41,14 @@ namespace JinjaW.Tests {
       Assert.Equal(1, Chip(host, 23, 24, 2).mo?.number ?? 0);
       Assert.Equal(1, Game.StorageCount(dir, 3, 1));
       Assert.Equal(put + 1, PutCount.counts[Grade.GR_N]);
+      host.Run("call StartNormalMode");
+      host.Run("call StartSelectMapMode mapSelector");
+      host.Run("click map_number_2");
+      Game.Loaded(host);
+      host.Run("call StartEditMode");
+      host.Run("frames 10");
+      Game.Tap(host, 23, 24, 2); // map 2 holds nothing to move
+      Assert.DoesNotContain(host.main.mapChips, c => c.mo != null);
     }
 
     [Fact]
@@ -60,6 +68,10 @@ namespace JinjaW.Tests {
       Assert.Null(Chip(host, 23, 26, 2).mo);
       Assert.Equal(3, Chip(host, 25, 27, 3).mo?.number ?? 0);
       Assert.Equal(0, Game.StorageCount(dir, 3, 3));
+      Game.Tap(host, 25, 19, 2);
+      host.Run("call StartNormalMode");
+      host.Run("call StartEditMode");
+      Assert.Equal(0, RedRects());
     }
 
     [Fact]
@@ -157,6 +169,12 @@ namespace JinjaW.Tests {
       Assert.Equal(2, MapManager.objTypes[9]);
       Assert.True(Chip(host, 28, 23, 3).mo.isSuijinkyo());
       Assert.True(Chip(host, 23, 24, 2).isGround());
+      Character beast = CharacterManager.characters.Values.Single(c => c.charaType == Character.BEAST_TYPE);
+      UnityEngine.Random.InitState(1);
+      for (int i = 0; i < 1000; i++) {
+        host.Frame();
+        Assert.NotEqual(EnterManager.mapPos, beast.gamePos); // the map keeps one thing a chip
+      }
     }
 
     [Fact]
@@ -222,6 +240,7 @@ namespace JinjaW.Tests {
       Assert.Equal(staff + d, CharacterManager.characters[0].gamePos);
       host = Game.Start(dir);
       Assert.Equal(29 + d.x, EnterManager.mapPos.x);
+      Assert.Equal(new Vector3(29, 20, 2) + d, SanpoManager.mapPos);
       Assert.True(ShrineManager.isShrine(Chip(host, 20 + (int)d.x, 20 + (int)d.y, 2).mo));
       Assert.True(Chip(host, 19 + (int)d.x, 31 + (int)d.y, 2).mo.isWaterSrc());
       Assert.True(Chip(host, 25 + (int)d.x, 19 + (int)d.y, 2).mo.isBuilding());

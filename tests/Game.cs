@@ -64,6 +64,13 @@ namespace JinjaW.Tests {
       return host;
     }
 
+    /// <summary>Frames until the map read on other threads has ended in normal mode.</summary>
+    public static void Loaded(Host host) {
+      for (int i = 0; i < 500 && host.main.currentMode != Main.NORMAL_MODE; i++) {
+        host.Frame();
+      }
+    }
+
     /// <summary>The count of a number in the saved storage stg_&lt;type&gt;.bytes (int32 count, total, stackIndex per number).</summary>
     public static int StorageCount(string saveDir, int type, int number) {
       return BitConverter.ToInt32(File.ReadAllBytes(Path.Combine(saveDir, "stg_" + type + ".bytes")), number * 12);

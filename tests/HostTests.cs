@@ -13,6 +13,7 @@ namespace JinjaW.Tests {
       Assert.Contains("levelPanel: ", host.Run("screen"));
       Assert.Equal(time + 0.2f, UnityEngine.Time.time, 3);
       Assert.StartsWith("unknown command", host.Run("jump"));
+      Assert.Equal("no object: map_number_2\n", host.Run("click map_number_2")); // hidden in its map selector
     }
 
     [Fact]

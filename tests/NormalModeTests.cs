@@ -118,6 +118,11 @@ namespace JinjaW.Tests {
       Assert.False(m.absencePlate.activeSelf);
       Assert.Equal(coin + 300, BaseInfoManager.coin);
       Assert.Equal(prayer + 120, BaseInfoManager.prayer);
+      BaseInfoManager.lastTime = DateTime.UtcNow.AddHours(-1);
+      host.Run("frames 2");
+      BaseInfoManager.lastTime = DateTime.UtcNow.AddMinutes(-10); // away again before taking it
+      host.Run("frames 2");
+      Assert.Equal("350", m.absenceText1.text);
     }
 
     [Fact]
@@ -170,6 +175,11 @@ namespace JinjaW.Tests {
       Assert.InRange(new DateTime(BitConverter.ToInt64(work, 8)) - DateTime.UtcNow, TimeSpan.FromSeconds(110), TimeSpan.FromSeconds(120));
       BitConverter.GetBytes(DateTime.UtcNow.Ticks).CopyTo(work, 8); // its two minutes have passed
       File.WriteAllBytes(worker, work);
+      BaseInfoManager.mapNumber = 2; // it ends while the player is on map 2
+      BaseInfoManager.CheckAndSaveSync();
+      Assert.Contains("hammerPanel: 1/1\n", Game.Start(dir).Run("screen"));
+      BaseInfoManager.mapNumber = 1;
+      BaseInfoManager.CheckAndSaveSync();
       Game.Start(dir);
       Assert.Equal(2, PutBuildingManager.putBuildings[pbi].level);
       Assert.Equal(2, BitConverter.ToInt32(File.ReadAllBytes(Path.Combine(dir, "pb_1.bytes")), pbi * 16 + 4));
@@ -188,6 +198,15 @@ namespace JinjaW.Tests {
       host.Run("click levelUpBtn");
       Assert.False(File.Exists(Path.Combine(dir, "worker.bytes")));
       Assert.Contains("hammerPanel: 1/1\n", host.Run("screen"));
+      Game.Tap(host, 30, 23, 3); // 3_3: 80 coin, shown as enough
+      BaseInfoManager.SetCoin(10);
+      host.Run("click levelUpBtn");
+      Assert.Equal(10, BaseInfoManager.coin);
+      Game.Tap(host, 26, 18, 3);
+      BaseInfoManager.SetPrayer(100); // worshipers bring it
+      host.Run("frames 2");
+      host.Run("click levelUpBtn");
+      Assert.Equal(10, BaseInfoManager.prayer);
     }
 
     static Character TapStaff(JinjaWHost.Host host, int staffType) {
@@ -279,6 +298,17 @@ namespace JinjaW.Tests {
       Assert.Equal(coin + 300, BaseInfoManager.coin);
       Assert.Equal(Main.bgmKeys[Main.BGM_INDEX_BIRD], BGMManager.Instance.played[0]);
       Assert.False(Game.Start(dir).main.dailyBonusBtnR.activeSelf);
+      host = Restart(dir, () => { // the same day of the month, a year on
+        BaseInfoManager.lastDailyTime = DateTime.UtcNow.AddYears(-1);
+        TimeManager.SetLastHooh(BaseInfoManager.lastDailyTime);
+        TimeManager.SetLastEventTicket(BaseInfoManager.lastDailyTime);
+        TimeManager.CheckAndSaveSync();
+        FlagManager.SetHoohCount(HoohWindow.HOOH_MAX);
+        FlagManager.SetEventTicketF(0);
+        FlagManager.CheckAndSaveSync();
+      });
+      Assert.True(host.main.dailyBonusBtnR.activeSelf && host.main.presentBoxBtnR.activeSelf);
+      Assert.Equal(1, FlagManager.GetEventTicketF());
     }
   
     [Fact]

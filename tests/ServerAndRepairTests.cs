@@ -118,6 +118,9 @@ namespace JinjaW.Tests {
       Assert.Equal(2, Game.StorageCount(dir, 3, 1)); // total 3, 1 on map 1
       Assert.Equal(1, Game.StorageCount(dir, 4, 2)); // total 2, 1 on map 1
       Assert.Equal(2, Game.StorageCount(dir, 4, 1)); // total 4, 2 on map 1
+      File.Copy(Path.Combine(dir, "1.jm"), Path.Combine(dir, "3.jm"));
+      host.Run("call FixStorage");
+      Assert.Equal(1, Game.StorageCount(dir, 3, 1)); // 1 on map 1, 1 on map 3
     }
 
     [Fact]
@@ -166,6 +169,9 @@ namespace JinjaW.Tests {
       host.main.HandleRewardedAdOpening(null, null);
       Assert.Equal(Main.MOVIE_PLAY, Main.adMovieState);
       Assert.True(BGMManager.Instance.paused && SEManager.Instance.paused);
+      int played = BGMManager.Instance.played.Count;
+      host.Run("frames 10");
+      Assert.Equal(played, BGMManager.Instance.played.Count); // no other BGM while paused
       host.main.HandleRewardedAdClosed(null, null);
       Assert.Equal(Main.MOVIE_CANCEL, Main.adMovieState);
       Assert.False(BGMManager.Instance.paused || SEManager.Instance.paused);
