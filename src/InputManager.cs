@@ -70,8 +70,8 @@ namespace JinjaW {
       if (Input.GetKeyDown(KeyCode.Escape)) {
         codes.Add(EXIT);
       }
-      if (time < waitEnd) { // 待ちの間もボタンの状態は追い、入力コードは捨てる
-        codes.Clear();
+      if (time < waitEnd) { // 待ちの間もボタンの状態は追い、入力コードは捨てる（押した時のMD_TAPはドラッグの起点なので残す）
+        codes.RemoveWhere(c => c != MD_TAP);
       }
     }
 

@@ -2342,14 +2342,14 @@ namespace JinjaW {
     /// マップx,y軸移動
     /// </summary>
     public void SlideMap(int x, int y, int z) {
-      // x軸方向に移動できる量を、端にあるオブジェクトから算出する
+      // x軸方向に移動できる量を、端にあるオブジェクト（入り口・散歩先・魔獣も）から算出する
       if (x > 0) {
         bool found = false;
         for (int ix = 0; ix < x && !found; ix++) {
           for (int iy = 0; iy < MAP_SIZE_Y && !found; iy++) {
             for (int mz = 0; mz < MAP_SIZE_Z && !found; mz++) {
               int mci = MAP_SIZE_X - 1 - ix + iy * MAP_SIZE_X + mz * MAP_SIZE_X * MAP_SIZE_Y;
-              if (mapChips[mci].mo != null) {
+              if (mapChips[mci].mo != null || MapManager.isStandAt(mci)) {
                 x = ix;
                 found = true;
               }
@@ -2363,7 +2363,7 @@ namespace JinjaW {
           for (int iy = 0; iy < MAP_SIZE_Y && !found; iy++) {
             for (int mz = 0; mz < MAP_SIZE_Z && !found; mz++) {
               int mci = ix + iy * MAP_SIZE_X + mz * MAP_SIZE_X * MAP_SIZE_Y;
-              if (mapChips[mci].mo != null) {
+              if (mapChips[mci].mo != null || MapManager.isStandAt(mci)) {
                 x = ix;
                 found = true;
               }
@@ -2373,14 +2373,14 @@ namespace JinjaW {
         x = x * -1;
       }
 
-      // y軸方向に移動できる量を、端にあるオブジェクトから算出する
+      // y軸方向に移動できる量を、端にあるオブジェクト（入り口・散歩先・魔獣も）から算出する
       if (y > 0) {
         bool found = false;
         for (int iy = 0; iy < y && !found; iy++) {
           for (int ix = 0; ix < MAP_SIZE_X && !found; ix++) {
             for (int mz = 0; mz < MAP_SIZE_Z && !found; mz++) {
               int mci = ix + (MAP_SIZE_X - 1 - iy) * MAP_SIZE_X + mz * MAP_SIZE_X * MAP_SIZE_Y;
-              if (mapChips[mci].mo != null) {
+              if (mapChips[mci].mo != null || MapManager.isStandAt(mci)) {
                 y = iy;
                 found = true;
               }
@@ -2394,7 +2394,7 @@ namespace JinjaW {
           for (int ix = 0; ix < MAP_SIZE_X && !found; ix++) {
             for (int mz = 0; mz < MAP_SIZE_Z && !found; mz++) {
               int mci = ix + iy * MAP_SIZE_X + mz * MAP_SIZE_X * MAP_SIZE_Y;
-              if (mapChips[mci].mo != null) {
+              if (mapChips[mci].mo != null || MapManager.isStandAt(mci)) {
                 y = iy;
                 found = true;
               }

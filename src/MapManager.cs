@@ -291,6 +291,14 @@ namespace JinjaW {
         || CharacterManager.characters.Values.Any(c => c.charaType == Character.BEAST_TYPE && c.gamePos == p);
     }
 
+    /// <summary>
+    /// 入り口・散歩先・魔獣（mapChipsに無い）がmciのチップに立っているか（スライドの端の判定用）
+    /// </summary>
+    public static bool isStandAt(int mci) {
+      return objTypes[0] != 0 && ToMci(EnterManager.mapPos) == mci || objTypes[10] != 0 && ToMci(SanpoManager.mapPos) == mci
+        || CharacterManager.characters.Values.Any(c => c.charaType == Character.BEAST_TYPE && ToMci(c.gamePos) == mci);
+    }
+
     static MapChip GetChip(int x, int y, int z) {
       if (z < 0 || z >= Main.MAP_SIZE_Z) {
         return null;

@@ -43,7 +43,7 @@ namespace JinjaW {
     /// ゴールを設定する
     /// </summary>
     public static void SetGoal(int type, int x, int y, int z, int direction) {
-      goals[type] = x + y * Main.MAP_SIZE_X + z * XY;
+      goals[type] = x < 0 || x >= Main.MAP_SIZE_X || y < 0 || y >= Main.MAP_SIZE_Y || z < 0 || z >= Main.MAP_SIZE_Z ? -1 : x + y * Main.MAP_SIZE_X + z * XY; // マップ外はゴールなし
       goalDirections[type] = direction;
     }
 

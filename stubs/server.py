@@ -6,6 +6,7 @@
   /input?type=..&number=..&direction=..&anim=..&wx=..&wy=..&wz=..
                       the upload page: a form for one PNG; its POST saves it in the image folder
                       as <type>_<number>_<direction>_<anim>_<wx>_<wy>_<wz>.png, the key /img/ serves
+                      (400 and nothing saved when the part is no PNG)
 
 Usage: python3 stubs/server.py [--port N] [--img DIR] [--offset SECONDS]
 Port 0 picks a free port; the first line printed is "serving on http://127.0.0.1:PORT".
@@ -60,6 +61,8 @@ class Handler(BaseHTTPRequestHandler):
         body = self.rfile.read(int(self.headers["Content-Length"]))
         msg = BytesParser(policy=HTTP).parsebytes(b"Content-Type: " + self.headers["Content-Type"].encode() + b"\r\n\r\n" + body)
         png = next(p for p in msg.iter_parts() if p.get_param("name", header="content-disposition") == "png").get_payload(decode=True)
+        if not png.startswith(b"\x89PNG"):  # no file chosen (an empty part) or not a PNG: the folder keeps its art
+            return self.answer(400, b"no PNG", "text/plain")
         os.makedirs(opts.img, exist_ok=True)
         with open(os.path.join(opts.img, os.path.basename(key) + ".png"), "wb") as f:
             f.write(png)

@@ -222,6 +222,8 @@ namespace JinjaW.Tests {
       Game.Tap(host, 23, 24, 2);
       Assert.Equal(new Vector3(23, 24, 2), RouteManager.GetNextPos(RouteManager.TYPE_ENTER_TO_MAIN, 23, 24, 2));
       Assert.Equal(0, RouteManager.GetDirection(RouteManager.TYPE_ENTER_TO_MAIN, 22, 24, 2));
+      Game.Tap(host, 20, 32, 2); // off the map's edge
+      Assert.Equal(-1, RouteManager.GetDirection(RouteManager.TYPE_ENTER_TO_MAIN, 20, 0, 3));
     }
 
     [Fact]
@@ -234,6 +236,7 @@ namespace JinjaW.Tests {
       host.Run("click editDeleteBtnIcon");
       host.Run("click editDeleteBtnIcon");
       Vector3 staff = CharacterManager.characters[0].gamePos;
+      CharacterManager.Set(25, 5, 2, 1, 0, host.main); // a beast in the air at the edge the map slides to
       host.Run("drag 400 300 400 -300");
       Vector3 d = EnterManager.mapPos - new Vector3(29, 29, 2);
       Assert.NotEqual(0, d.x * d.y);
@@ -241,6 +244,7 @@ namespace JinjaW.Tests {
       host = Game.Start(dir);
       Assert.Equal(29 + d.x, EnterManager.mapPos.x);
       Assert.Equal(new Vector3(29, 20, 2) + d, SanpoManager.mapPos);
+      Assert.Equal(new Vector3(25, 5, 2) + d, CharacterManager.characters.Values.Single(c => c.charaType == Character.BEAST_TYPE).gamePos);
       Assert.True(ShrineManager.isShrine(Chip(host, 20 + (int)d.x, 20 + (int)d.y, 2).mo));
       Assert.True(Chip(host, 19 + (int)d.x, 31 + (int)d.y, 2).mo.isWaterSrc());
       Assert.True(Chip(host, 25 + (int)d.x, 19 + (int)d.y, 2).mo.isBuilding());

@@ -94,6 +94,11 @@ namespace JinjaW.Tests {
       host.Run("mouse 300 200");
       host.Run("frames 10");
       Assert.Equal(cam, host.main.mainCamera.transform.position);
+      host.Run("drag 400 300 100 0");
+      cam = host.main.mainCamera.transform.position;
+      host.Run("call StartNormalMode");
+      host.Run("drag 400 300 390 290"); // pressed within the wait: the camera moves on from where it is
+      Assert.True(Math.Abs(host.main.mainCamera.transform.position.y - cam.y) < 2);
     }
 
     static JinjaWHost.Host Restart(string dir, Action change) {

@@ -153,6 +153,9 @@ namespace JinjaW.Tests {
           host.Frame();
         }
         Assert.Equal(new Vector2(16, 24), new Vector2(host.main.mapSprites[KEY].rect.width, host.main.mapSprites[KEY].rect.height));
+        var form = new System.Net.Http.MultipartFormDataContent { { new System.Net.Http.ByteArrayContent(new byte[0]), "png", "a.png" } };
+        new System.Net.Http.HttpClient().PostAsync(Main.HOST + "/input?type=3&number=1&direction=0&anim=0&wx=0&wy=0&wz=0", form).Wait();
+        Assert.NotEqual(0, new FileInfo(Path.Combine(img, KEY + ".png")).Length); // an empty file: the art stays
         host.Run("click upload_" + KEY);
         Assert.Equal("OpenURL: " + Main.HOST + "/input?type=3&number=1&direction=0&anim=0&wx=0&wy=0&wz=0", url);
       } finally {
