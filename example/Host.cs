@@ -77,6 +77,9 @@ namespace JinjaWHost {
         f.SetValue(main, f.FieldType == typeof(GameObject) ? go : f.FieldType == typeof(Text) ? go.GetComponent<Text>() : go.AddComponent<Canvas>());
         sceneFields.Add(f);
       }
+      foreach (GameObject go in new[] { main.maxPanel, main.opLevelPanel, main.infoBtn, main.moveBtn, main.walkBtn, main.levelUpBtn }) {
+        go.transform.SetParent(main.centerParts.transform); // the scene holds the operation parts in the center parts, as Main places them
+      }
       Invoke(main, "Start");
       context.Pump(0);
     }

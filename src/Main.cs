@@ -2897,6 +2897,7 @@ namespace JinjaW {
       isCharaStop = false;
       UiManager.ChangeWaterBtnImage(true);
       WaterManager.Start(this);
+      StaffManager.PlaceStaffs(); // 編集で消した職員、歩ける所が無かった職員を置き直す
       MapRect.ChangeRectDisp(false);
       WorkerManager.ClearTimePlate();
       if (MapManager.objTypes[9] != 0) {

@@ -162,6 +162,9 @@ namespace JinjaW {
       }
       if (changed) {
         Save();
+        for (int i = 0; i < plates.Count; i++) { // 一覧の表示中なら、レベルを表示し直す
+          plates[i].GetComponent<Text>().text = "Lv " + staffs[i].level + "/" + staffs[i].maxLevel;
+        }
       }
     }
   }

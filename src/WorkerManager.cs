@@ -96,6 +96,8 @@ namespace JinjaW {
       BaseInfoManager.CheckAndSaveSync();
       works.Add((BaseInfoManager.mapNumber, mc.pbi, (DateTime.UtcNow + MaterialManager.GetLevelUpTime(pb.level + 1)).Ticks));
       Save();
+      pb.workerIndex = works.Count; // 再起動の直後も、作業中の建物は削除できないよう保存する
+      PutBuildingManager.SaveToLocalSync();
       BaseInfoManager.SetWorker(GetWorkerNum());
     }
 

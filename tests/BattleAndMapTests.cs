@@ -130,6 +130,10 @@ namespace JinjaW.Tests {
       host.Run("call StartStaffMode");
       Assert.True(host.main.staffListParts.activeSelf);
       Assert.Equal("Lv 1/15", GameObject.Find("staff_0").GetComponent<UnityEngine.UI.Text>().text);
+      StaffManager.staffs[0].isLevelUp = FlagManager.ON; // a level-up ends while the list is shown
+      StaffManager.staffs[0].levelUpEnd = System.DateTime.UtcNow;
+      host.Run("frames 2");
+      Assert.Equal("Lv 2/15", GameObject.Find("staff_0").GetComponent<UnityEngine.UI.Text>().text);
       Assert.Null(GameObject.Find("staff_1"));
       host.Run("key Escape");
       host.Run("frames 2");

@@ -203,6 +203,9 @@ namespace JinjaW.Tests {
       foreach (var p in new[] { (19, 27), (27, 22), (19, 31), (29, 29), (29, 20), (20, 20) }) {
         Game.Tap(host, p.Item1, p.Item2, 2);
       }
+      CharacterManager.Remove(CharacterManager.characters[0]); // a delete tap on the staff
+      host.Run("call StartNormalMode");
+      Assert.Contains(CharacterManager.characters.Values, c => c.charaType == Character.STAFF_TYPE);
       host = Game.Start(dir);
       Assert.DoesNotContain(CharacterManager.characters.Values, c => c.charaType == Character.BEAST_TYPE);
       Assert.DoesNotContain(host.main.mapChips, c => c.mo != null && c.mo.type > 4);

@@ -14,6 +14,7 @@ namespace JinjaW.Tests {
       Assert.Equal(time + 0.2f, UnityEngine.Time.time, 3);
       Assert.StartsWith("unknown command", host.Run("jump"));
       Assert.Equal("no object: map_number_2\n", host.Run("click map_number_2")); // hidden in its map selector
+      Assert.Equal("no object: levelUpBtn\n", host.Run("click levelUpBtn")); // nothing tapped: the center parts are hidden
     }
 
     [Fact]

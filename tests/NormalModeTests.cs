@@ -178,6 +178,13 @@ namespace JinjaW.Tests {
       byte[] work = File.ReadAllBytes(worker);
       Assert.Equal(pbi, BitConverter.ToInt32(work, 4));
       Assert.InRange(new DateTime(BitConverter.ToInt64(work, 8)) - DateTime.UtcNow, TimeSpan.FromSeconds(110), TimeSpan.FromSeconds(120));
+      host = Restart(dir, () => BaseInfoManager.lastTime = DateTime.UtcNow.AddMinutes(-10)); // the absence window holds normal mode
+      host.Run("call StartEditMode");
+      host.Run("frames 10");
+      host.Run("key Escape");
+      host.Run("click editDeleteBtnIcon");
+      Game.Tap(host, 30, 23, 2);
+      Assert.Equal(TextManager.Get(263), host.main.messageText.text);
       BitConverter.GetBytes(DateTime.UtcNow.Ticks).CopyTo(work, 8); // its two minutes have passed
       File.WriteAllBytes(worker, work);
       BaseInfoManager.mapNumber = 2; // it ends while the player is on map 2
