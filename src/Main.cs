@@ -2458,6 +2458,11 @@ namespace JinjaW {
         CharacterManager.MoveAll(x, y, 0);
         EnterManager.Move(x, y, 0);
         SanpoManager.Move(x, y, 0);
+        foreach (PutBuilding pb in PutBuildingManager.putBuildings) { // 配置建物の位置もずらす
+          if (pb.level > 0) {
+            pb.mci += x + y * MAP_SIZE_X;
+          }
+        }
         AnimationManager.ClearAnimationTargets();
         ShrineManager.Move(x, y, 0, this);
         MapManager.InitVisibles();

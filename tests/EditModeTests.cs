@@ -251,6 +251,8 @@ namespace JinjaW.Tests {
       Assert.True(ShrineManager.isShrine(Chip(host, 20 + (int)d.x, 20 + (int)d.y, 2).mo));
       Assert.True(Chip(host, 19 + (int)d.x, 31 + (int)d.y, 2).mo.isWaterSrc());
       Assert.True(Chip(host, 25 + (int)d.x, 19 + (int)d.y, 2).mo.isBuilding());
+      int mci = 25 + (int)d.x + (19 + (int)d.y) * 32 + 2 * 1024;
+      Assert.Equal(mci, PutBuildingManager.putBuildings[host.main.mapChips[mci].pbi].mci); // pb_1.bytes holds where it stands
     }
 
     [Fact]
