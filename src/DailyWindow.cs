@@ -37,6 +37,10 @@ namespace JinjaW {
     }
 
     static void OnClickReceiveBtn() {
+      if (BaseInfoManager.lastDailyTime.Date == System.DateTime.UtcNow.Date) { // 今日の分は受け取り済み
+        Close();
+        return;
+      }
       BaseInfoManager.SetCoin(BaseInfoManager.coin + MaterialManager.GetAbsenceCoin(BONUS_SEC));
       BaseInfoManager.SetPrayer(BaseInfoManager.prayer + MaterialManager.GetAbsencePrayer(BONUS_SEC));
       BaseInfoManager.lastDailyTime = System.DateTime.UtcNow;

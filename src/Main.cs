@@ -2728,6 +2728,7 @@ namespace JinjaW {
     /// </summary>
     public void StartSelectMapMode(GameObject mapSelector) {
       mapSelector.SetActive(true);
+      UiManager.EndParts(UiManager.RECT_CURSOR_CENTER); // 操作ボタンを地域選択の上に残さない
       currentMode = SELECT_MAP_MODE;
       CharacterManager.Stop();
       GameObject go = GameObject.Find("map_number_" + BaseInfoManager.mapNumber);

@@ -150,7 +150,9 @@ namespace JinjaW.Tests {
       string dir = Game.NewSaveDir();
       var host = Game.Start(dir);
       byte[] map1 = File.ReadAllBytes(Path.Combine(dir, "1.jm"));
+      Game.Tap(host, 30, 23, 3);
       host.Run("call StartSelectMapMode mapSelector");
+      Assert.Equal("no object: moveBtn\n", host.Run("click moveBtn"));
       Assert.True(host.main.mapSelector.activeSelf);
       host.Run("click map_number_2");
       Game.Loaded(host);

@@ -15,6 +15,7 @@ namespace JinjaW.Tests {
       Assert.StartsWith("unknown command", host.Run("jump"));
       Assert.Equal("no object: map_number_2\n", host.Run("click map_number_2")); // hidden in its map selector
       Assert.Equal("no object: levelUpBtn\n", host.Run("click levelUpBtn")); // nothing tapped: the center parts are hidden
+      Assert.Equal("no object: geneBtn1\n", host.Run("click geneBtn1")); // in its hidden window
     }
 
     [Fact]

@@ -302,9 +302,13 @@ namespace JinjaW.Tests {
       var host = Restart(dir, () => BaseInfoManager.lastDailyTime = DateTime.UtcNow.AddDays(-1));
       Assert.True(host.main.dailyBonusBtnR.activeSelf);
       int coin = BaseInfoManager.coin;
+      host.Run("call StartSelectMapMode mapSelector"); // normal mode, which hides the dot, waits
       host.Run("click dailyBonusBtnR");
       Assert.Equal("300", host.main.dailyText1.text); // an hour of addCoin 5 a minute
       host.Run("click dailyBtn");
+      host.Run("click dailyBonusBtnR");
+      host.Run("click dailyBtn");
+      host.Run("key Escape");
       host.Run("frames 2");
       Assert.False(host.main.dailyBonusBtnR.activeSelf || host.main.dailyPlate.activeSelf);
       Assert.Equal(coin + 300, BaseInfoManager.coin);
