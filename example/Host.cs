@@ -80,8 +80,8 @@ namespace JinjaWHost {
       foreach (GameObject go in new[] { main.maxPanel, main.opLevelPanel, main.infoBtn, main.moveBtn, main.walkBtn, main.levelUpBtn }) {
         go.transform.SetParent(main.centerParts.transform); // the scene holds the operation parts in the center parts, as Main places them
       }
-      foreach (GameObject[] w in new[] { new[] { main.genePlate, main.geneBtn1 }, new[] { main.dailyPlate, main.dailyBtn }, new[] { main.absencePlate, main.absenceBtn1 }, new[] { main.messagePlate, main.messageBtn1 } }) {
-        w[1].transform.SetParent(w[0].transform); // and a window's button in its plate
+      foreach (GameObject[] w in new[] { new[] { main.genePlate, main.geneBtn1 }, new[] { main.dailyPlate, main.dailyBtn }, new[] { main.absencePlate, main.absenceBtn1 }, new[] { main.messagePlate, main.messageBtn1 }, new[] { main.levelUpBtn, main.levelUpMaxIcon }, new[] { main.levelUpBtn, main.levelUpTypeIcon } }) {
+        w[1].transform.SetParent(w[0].transform); // a window's button in its plate, the level-up icons in their button
       }
       Invoke(main, "Start");
       context.Pump(0);

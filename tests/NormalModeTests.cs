@@ -38,6 +38,7 @@ namespace JinjaW.Tests {
       Game.Tap(host, 24, 30, 3); // tree 4_2
       Assert.True(m.infoBtn.activeSelf && m.moveBtn.activeSelf);
       Assert.False(m.levelUpBtn.activeSelf || m.opLevelPanel.activeSelf);
+      Assert.DoesNotContain("levelUpTypeIcon", host.Run("screen")); // hidden with its button
       Game.Tap(host, 23, 24, 1); // empty ground
       Assert.False(m.centerParts.activeSelf);
       Character staff = CharacterManager.characters.Values.First(c => c.charaType == Character.STAFF_TYPE);
