@@ -83,7 +83,7 @@ namespace JinjaW {
         List<int> ds = new List<int>();
         for (int d = 0; d < 4; d++) {
           if (RouteManager.isWalkable(x + DX[d], y + DY[d], z)
-            && (c.charaType != Character.BEAST_TYPE || MapManager.isPuttable(MapObjects.mapObjects["6_" + c.number + "_0"], x + DX[d], y + DY[d], z, 0))) { // 魔獣は入り口・散歩先・他の魔獣の位置に入らない（マップに保存できない）
+            && (c.charaType != Character.BEAST_TYPE || !MapManager.isStandAt(MapManager.ToMci(new Vector3(x + DX[d], y + DY[d], z))))) { // 魔獣は入り口・散歩先・他の魔獣の位置に入らない（マップに保存できない）
             ds.Add(d);
           }
         }

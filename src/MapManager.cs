@@ -292,7 +292,7 @@ namespace JinjaW {
     }
 
     /// <summary>
-    /// 入り口・散歩先・魔獣（mapChipsに無い）がmciのチップに立っているか（スライドの端の判定用）
+    /// 入り口・散歩先・魔獣（mapChipsに無い）がmciのチップに立っているか（スライドの端、魔獣の歩く先の判定用）
     /// </summary>
     public static bool isStandAt(int mci) {
       return objTypes[0] != 0 && ToMci(EnterManager.mapPos) == mci || objTypes[10] != 0 && ToMci(SanpoManager.mapPos) == mci
