@@ -24,8 +24,8 @@ namespace JinjaW {
     }
 
     static void SetSprite(Character c, Main main) {
-      string t = c.charaType == Character.BEAST_TYPE || c.charaType == Character.BEAST_OTHER_YASHA ? "6_" : "7_";
-      main.mapSprites.TryGetValue(t + c.number + "_" + c.direction + "_0_0_0_0", out Sprite s);
+      int type = c.charaType == Character.BEAST_TYPE || c.charaType == Character.BEAST_OTHER_YASHA ? MapObject.TYPE_BEAST : MapObject.TYPE_CHARA;
+      main.mapSprites.TryGetValue(type + "_" + c.number + "_" + c.direction + "_0_0_0_0", out Sprite s);
       c.go.GetComponent<SpriteRenderer>().sprite = s;
     }
 

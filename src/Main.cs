@@ -1434,7 +1434,7 @@ namespace JinjaW {
                 int deletePutBuildingIndex = 0;
                 bool isMaxOver = false;
                 if (selectedStorageInfo != null) { // 倉庫から選択したものを配置する
-                  if ((selectedStorageInfo.type != 1) && (selectedStorageInfo.type != 2)) {
+                  if ((selectedStorageInfo.type != MapObject.TYPE_GROUND) && (selectedStorageInfo.type != MapObject.TYPE_STEP)) {
                     selectedMapChipIndex = (int)cursorMapPos.x + (int)cursorMapPos.y * MAP_SIZE_X + (int)cursorMapPos.z * MAP_SIZE_X * MAP_SIZE_Y;
                     if (selectedStorageInfo.type == StorageInfoManager.TYPE_BUILDING || selectedStorageInfo.type == StorageInfoManager.TYPE_TREE) {
                       int gradeKind = Grade.GetGrade(selectedStorageInfo.type, selectedStorageInfo.number);
@@ -1661,7 +1661,7 @@ namespace JinjaW {
     }
 
     void SelectMapModeUpdate() {
-      if (InputManager.Check(2200)) {
+      if (InputManager.Check(InputManager.EXIT)) {
         EndSelectMapMode(mapSelector);
       }
     }
@@ -2146,7 +2146,7 @@ namespace JinjaW {
       x = v.x;
       y = v.y;
       z = v.z;
-      return (float)((float)((x + y) * 40 + (39 - z)) - 0.14f) / 128;
+      return (float)((float)((x + y) * MAP_SIZE_Z + (MAP_SIZE_Z - 1 - z)) - 0.14f) / 128;
     }
 
     static float GetRectOrder(int x, int y, int z) {

@@ -13,7 +13,7 @@ namespace JinjaW {
     const int MAP_SIZE = Main.MAP_SIZE_X * Main.MAP_SIZE_Y;
     const int MAP_SIZE_3 = MAP_SIZE * Main.MAP_SIZE_Z;
     const int ARR_NUM = 8;
-    public static byte[] tmpData = new byte[Main.MAP_SIZE_X * Main.MAP_SIZE_Y * Main.MAP_SIZE_Z * 8 + 64];
+    public static byte[] tmpData = new byte[MAP_SIZE_3 * ARR_NUM + 64];
     public static int[] objTypes = new int[11];
     public static int basePower;
     public static int power;

@@ -20,7 +20,7 @@ namespace JinjaW {
     public static void Set(int x, int y, int z, int direction) {
       mapPos = new Vector3(x, y, z);
       SanpoManager.direction = direction;
-      UiManager.main.mapSprites.TryGetValue("5_2_" + direction + "_0_0_0_0", out Sprite s);
+      UiManager.main.mapSprites.TryGetValue(MapObject.TYPE_ETC + "_" + MapObject.NUM_ETC_SANPO + "_" + direction + "_0_0_0_0", out Sprite s);
       go.GetComponent<SpriteRenderer>().sprite = s;
       go.transform.position = Main.MapToWorld(x, y, z, Main.OBJ_SANPO);
       go.SetActive(true);

@@ -24,7 +24,7 @@ namespace JinjaW {
     /// </summary>
     public static void Set(int x, int y, int z, int number, int direction, Main main) {
       origins.RemoveAll(o => !isShrine(GetChip(main, o)?.mo)); // マップ切替で消えた神社を除く
-      main.PutMapObject(MapObjects.mapObjects["9_" + number + "_" + direction], x, y, z);
+      main.PutMapObject(MapObjects.mapObjects[MapObject.TYPE_SHRINE + "_" + number + "_" + direction], x, y, z);
       origins.Add(new Vector3(x, y, z));
       MapManager.objTypes[9] += 1;
       if (main.currentMode == Main.EDIT_MODE) {

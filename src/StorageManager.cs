@@ -89,7 +89,7 @@ namespace JinjaW {
         views[i].SetActive(i == tab);
       }
       List<StorageDisp> disps = new List<StorageDisp>(storageDispsList[tab]);
-      if (tab == 4) { // その他のタブには魔獣（戦闘の敵6_2を除く）・水神鏡・神社も並べる
+      if (tab == MapObject.TYPE_ETC - 1) { // その他のタブには魔獣（戦闘の敵6_2を除く）・水神鏡・神社も並べる
         disps.AddRange(storageDispsList[MapObject.TYPE_BEAST - 1]);
         disps.RemoveAll(d => d.type == MapObject.TYPE_BEAST && d.number == 2);
         disps.AddRange(storageDispsList[MapObject.TYPE_SUIJINKYO - 1]);

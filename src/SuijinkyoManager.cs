@@ -20,7 +20,7 @@ namespace JinjaW {
         Remove(number, (int)o.x, (int)o.y, (int)o.z, main, true);
       }
       origins.RemoveAll(o => main.mapChips[(int)o.x + (int)o.y * Main.MAP_SIZE_X + (int)o.z * Main.MAP_SIZE_X * Main.MAP_SIZE_Y]?.mo?.isSuijinkyo() != true);
-      main.PutMapObject(MapObjects.mapObjects["8_" + number + "_" + direction], x, y, z);
+      main.PutMapObject(MapObjects.mapObjects[MapObject.TYPE_SUIJINKYO + "_" + number + "_" + direction], x, y, z);
       origins.Add(new Vector3(x, y, z));
       if (main.currentMode == Main.EDIT_MODE) {
         MapManager.SaveMapToLocal();

@@ -129,7 +129,7 @@ namespace JinjaW {
         mci = t.GetOriginMci();
       } else if (t.isEnter || t.isSanpo) {
         mci = MapManager.ToMci(t.isEnter ? EnterManager.mapPos : SanpoManager.mapPos);
-        mo = MapObjects.mapObjects["5_" + (t.isEnter ? MapObject.NUM_ETC_ENTER + "_" + EnterManager.direction : MapObject.NUM_ETC_SANPO + "_" + SanpoManager.direction)];
+        mo = MapObjects.mapObjects[MapObject.TYPE_ETC + "_" + (t.isEnter ? MapObject.NUM_ETC_ENTER + "_" + EnterManager.direction : MapObject.NUM_ETC_SANPO + "_" + SanpoManager.direction)];
       } else {
         return;
       }
@@ -238,7 +238,7 @@ namespace JinjaW {
     /// </summary>
     public static void SetLevelUpMaterialNumber(double mn, int type, int maxWidthType) {
       Text t = main.levelUpTypeIcon.GetComponent<Text>();
-      t.text = type == 2 ? "作業中" : mn + " " + (type == 0 ? "コイン" : type == 1 ? "祈り" : "石");
+      t.text = type == 2 ? "作業中" : mn + " " + (type == DENOMINATION_TYPE_COIN ? "コイン" : type == DENOMINATION_TYPE_PRAYER ? "祈り" : "石");
       t.color = maxWidthType == 60 ? new Color(1, 0, 0) : Color.white;
     }
 

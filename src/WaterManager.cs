@@ -78,7 +78,7 @@ namespace JinjaW {
       if (MapManager.TakeMoving(x, y, z) is Vector3 o) { // 移動：元の水源を消す
         Remove(GetWaterSrcIndex((int)o.x, (int)o.y, (int)o.z), main);
       }
-      main.PutMapObject(MapObjects.mapObjects["5_3_" + direction], x, y, z);
+      main.PutMapObject(MapObjects.mapObjects[MapObject.TYPE_ETC + "_" + MapObject.NUM_ETC_WATER_SRC + "_" + direction], x, y, z);
       sources.Add(new int[] { direction, x, y, z });
       SetWaterReserves();
       AnimationManager.ClearAnimationTargets();
