@@ -916,7 +916,7 @@ namespace JinjaW {
 
       // ゲームスピードによる調整
       repeatNum = repeatNum + gameSpeed - 1;
-      for (int repeate = 0; repeate < repeatNum; repeate++) {
+      for (int repeat = 0; repeat < repeatNum; repeat++) {
         // ゲームフレームのカウント
         gameFrame++;
         ssTime = ssTime + frameTime;
@@ -1023,8 +1023,8 @@ namespace JinjaW {
 
       if (BaseInfoManager.geneLevel != 0) {
         int geneEventNumber = FlagManager.GetGeneEventNumber();
-        int di = GeneManager.GetDropKind(BaseInfoManager.geneLevel, geneEventNumber);
-        GeneWindow.Disp(GeneManager.GetHelp1Str(BaseInfoManager.geneLevel, geneEventNumber), GeneManager.GetHelp2Str(di, BaseInfoManager.geneLevel));
+        int dropKind = GeneManager.GetDropKind(BaseInfoManager.geneLevel, geneEventNumber);
+        GeneWindow.Disp(GeneManager.GetHelp1Str(BaseInfoManager.geneLevel, geneEventNumber), GeneManager.GetHelp2Str(dropKind, BaseInfoManager.geneLevel));
         return;
       }
 
@@ -1126,12 +1126,12 @@ namespace JinjaW {
                   levelUpTypeIcon.SetActive(true);
                   double mn = MaterialManager.GetLevelUpStoneNum();
                   int stone = FlagManager.GetStone();
-                  int fontSize = 6; // md
+                  int denominationType = 6; // 石
                   int maxWidthType = -1;
                   if (mn > stone) {
                     maxWidthType = 60; // width: 60
                   }
-                  UiManager.SetLevelUpMaterialNumber(mn, fontSize, maxWidthType);
+                  UiManager.SetLevelUpMaterialNumber(mn, denominationType, maxWidthType);
                 }
               } else {
                 levelUpMaxIcon.SetActive(true);
@@ -2310,11 +2310,11 @@ namespace JinjaW {
       int x = (int)(mci % MAP_SIZE_X);
       int y = (int)(mci / MAP_SIZE_X % MAP_SIZE_X);
       int z = (int)(mci / MAP_SIZE_X / MAP_SIZE_Y);
-      Vector3 roopPos = GetMapPos(x, y, z, -mapChip.cx, -mapChip.cy, -mapChip.cz);
+      Vector3 originPos = GetMapPos(x, y, z, -mapChip.cx, -mapChip.cy, -mapChip.cz);
       for (int cz = 0; cz < mo.wz; cz++) {
         for (int cy = 0; cy < mo.wy; cy++) {
           for (int cx = 0; cx < mo.wx; cx++) {
-            Vector3 tpos = GetMapPos((int)roopPos.x, (int)roopPos.y, (int)roopPos.z, cx, cy, cz);
+            Vector3 tpos = GetMapPos((int)originPos.x, (int)originPos.y, (int)originPos.z, cx, cy, cz);
             if (tpos.x < 0 || MAP_SIZE_X <= tpos.x
             || tpos.y < 0 || MAP_SIZE_Y <= tpos.y
             || tpos.z < 0 || MAP_SIZE_Z <= tpos.z) {
@@ -2996,8 +2996,8 @@ namespace JinjaW {
       byte[] directionArr = new byte[MAP_SIZE_3];
       byte[][] arrs = { typeArr, numberArr, null, objTypeArr, objNumberArr, directionArr, null, null };
 
-      for (int mus = 1; mus <= 20; mus++) {
-        string path = System.IO.Path.Combine(Application.persistentDataPath, "" + mus) + ".jm";
+      for (int mapNumber = 1; mapNumber <= 20; mapNumber++) {
+        string path = System.IO.Path.Combine(Application.persistentDataPath, "" + mapNumber) + ".jm";
         try {
           using (System.IO.FileStream fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)) {
             if (fs.Length != 0) {
@@ -3012,14 +3012,14 @@ namespace JinjaW {
         }
         byte[] data = MapManager.tmpData;
 
-        byte sv = data[2];
-        int h = sv >= 4 ? 4 : 2;
+        byte version = data[2];
+        int h = version >= 4 ? 4 : 2;
         byte[] hex4Bytes = new byte[4];
         int[] cell = new int[arrs.Length];
         int rc = arrs.Length;
-        if (sv == 1) { // ver1
+        if (version == 1) { // ver1
           rc = arrs.Length - 2; //mojiObjに対応する6,7はnullだから。
-        } else if (sv == 2) { // ver2
+        } else if (version == 2) { // ver2
           rc = arrs.Length - 1; //objが８種に対応する7はnullだから。
         }
         for (int i = 0; i < rc; i++) {
@@ -3029,7 +3029,7 @@ namespace JinjaW {
           }
           cell[i] = BitConverter.ToInt32(hex4Bytes, 0);
         }
-        int fileOffset = sv == 3 ? 40 : (sv == 2 ? 36 : (sv == 1 ? 32 : 44));
+        int fileOffset = version == 3 ? 40 : (version == 2 ? 36 : (version == 1 ? 32 : 44));
         hex4Bytes = new byte[2];
         for (int i = 0; i < rc; i++) {
           int up = fileOffset + cell[i];

@@ -183,9 +183,9 @@ namespace JinjaW {
       }
       if (length > 4) {
         byte[] d = tmpData;
-        int sv = d[2];
-        int h = sv >= 4 ? 4 : 2;
-        int rc = sv == 1 ? ARR_NUM - 2 : (sv == 2 ? ARR_NUM - 1 : ARR_NUM);
+        int version = d[2];
+        int h = version >= 4 ? 4 : 2;
+        int rc = version == 1 ? ARR_NUM - 2 : (version == 2 ? ARR_NUM - 1 : ARR_NUM);
         int p = 4 + h + h + 4 * rc;
         for (int i = 0; i < rc; i++) {
           int len = BitConverter.ToInt32(d, 4 + h + h + 4 * i);

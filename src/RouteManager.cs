@@ -6,15 +6,15 @@ namespace JinjaW {
     public const int TYPE_MAIN_TO_SHRINE = 0;
     public const int TYPE_MAIN_GROUND = 1;
     public const int TYPE_ENTER_TO_MAIN = 2;
-    const int XY = Main.MAP_SIZE_X * Main.MAP_SIZE_Y;
-    const int SIZE_3 = XY * Main.MAP_SIZE_Z;
+    const int MAP_SIZE = Main.MAP_SIZE_X * Main.MAP_SIZE_Y;
+    const int MAP_SIZE_3 = MAP_SIZE * Main.MAP_SIZE_Z;
     // 向き 0:+x 1:+y 2:-x 3:-y
     static readonly int[] DX = { 1, 0, -1, 0 };
     static readonly int[] DY = { 0, 1, 0, -1 };
     static int[] goals = new int[3];
     static int[] goalDirections = new int[3];
-    static sbyte[][] directions = { new sbyte[SIZE_3], new sbyte[SIZE_3], new sbyte[SIZE_3] };
-    static int[] queue = new int[SIZE_3];
+    static sbyte[][] directions = { new sbyte[MAP_SIZE_3], new sbyte[MAP_SIZE_3], new sbyte[MAP_SIZE_3] };
+    static int[] queue = new int[MAP_SIZE_3];
 
     /// <summary>
     /// 歩けるチップか（空で、下が地面か階段で、水が流れていない）
@@ -24,8 +24,8 @@ namespace JinjaW {
       if (chips == null || x < 0 || x >= Main.MAP_SIZE_X || y < 0 || y >= Main.MAP_SIZE_Y || z < 1 || z >= Main.MAP_SIZE_Z) {
         return false;
       }
-      int mci = x + y * Main.MAP_SIZE_X + z * XY;
-      MapChip under = chips[mci - XY];
+      int mci = x + y * Main.MAP_SIZE_X + z * MAP_SIZE;
+      MapChip under = chips[mci - MAP_SIZE];
       return chips[mci].mo == null && (under.isGround() || under.isGroundStep()) && WaterManager.waterReserves[mci] == 0;
     }
 
@@ -43,7 +43,7 @@ namespace JinjaW {
     /// ゴールを設定する
     /// </summary>
     public static void SetGoal(int type, int x, int y, int z, int direction) {
-      goals[type] = x < 0 || x >= Main.MAP_SIZE_X || y < 0 || y >= Main.MAP_SIZE_Y || z < 0 || z >= Main.MAP_SIZE_Z ? -1 : x + y * Main.MAP_SIZE_X + z * XY; // マップ外はゴールなし
+      goals[type] = x < 0 || x >= Main.MAP_SIZE_X || y < 0 || y >= Main.MAP_SIZE_Y || z < 0 || z >= Main.MAP_SIZE_Z ? -1 : x + y * Main.MAP_SIZE_X + z * MAP_SIZE; // マップ外はゴールなし
       goalDirections[type] = direction;
     }
 
@@ -65,11 +65,11 @@ namespace JinjaW {
       queue[tail++] = goal;
       while (head < tail) {
         int c = queue[head++];
-        int cx = c % Main.MAP_SIZE_X, cy = c / Main.MAP_SIZE_X % Main.MAP_SIZE_Y, cz = c / XY;
+        int cx = c % Main.MAP_SIZE_X, cy = c / Main.MAP_SIZE_X % Main.MAP_SIZE_Y, cz = c / MAP_SIZE;
         for (int d = 0; d < 4; d++) {
           int nx = cx - DX[d], ny = cy - DY[d]; // 向きdに進むとcに着くチップ
           for (int nz = cz - 1; nz <= cz + 1; nz++) {
-            int n = nx + ny * Main.MAP_SIZE_X + nz * XY;
+            int n = nx + ny * Main.MAP_SIZE_X + nz * MAP_SIZE;
             if (isWalkable(nx, ny, nz) && dirs[n] < 0 && GetNextZ(nx, ny, nz, cx, cy) == cz) {
               dirs[n] = (sbyte)d;
               queue[tail++] = n;
@@ -96,7 +96,7 @@ namespace JinjaW {
     }
 
     static bool IsStep(int x, int y, int z) {
-      return z >= 0 && UiManager.main.mapChips[x + y * Main.MAP_SIZE_X + z * XY].isGroundStep();
+      return z >= 0 && UiManager.main.mapChips[x + y * Main.MAP_SIZE_X + z * MAP_SIZE].isGroundStep();
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ namespace JinjaW {
       if (x < 0 || x >= Main.MAP_SIZE_X || y < 0 || y >= Main.MAP_SIZE_Y || z < 0 || z >= Main.MAP_SIZE_Z) {
         return -1;
       }
-      return directions[type][x + y * Main.MAP_SIZE_X + z * XY];
+      return directions[type][x + y * Main.MAP_SIZE_X + z * MAP_SIZE];
     }
 
     /// <summary>
@@ -121,7 +121,7 @@ namespace JinjaW {
     /// </summary>
     public static Vector3 GetNextPos(int type, int x, int y, int z) {
       int d = GetDirection(type, x, y, z);
-      if (d >= 0 && x + y * Main.MAP_SIZE_X + z * XY == goals[type]) {
+      if (d >= 0 && x + y * Main.MAP_SIZE_X + z * MAP_SIZE == goals[type]) {
         return new Vector3(x, y, z);
       }
       int nz = d < 0 ? -1 : GetNextZ(x, y, z, x + DX[d], y + DY[d]);

@@ -67,7 +67,7 @@ namespace JinjaW {
         main.eventSelectPlate, main.eventSelectBlockPlate, main.configPlate, main.configBlockPlate,
         main.configEtcPlate, main.configEtcBlockPlate, main.configSoundPlate, main.configSoundBlockPlate,
         main.configSpeedPlate, main.configSpeedBlockPlate);
-      int i2 = 0;
+      int chipIndex = 0;
       foreach (KeyValuePair<string, Sprite> kv in main.mapSprites) {
         if (kv.Key == Main.RSC_DUMMY) {
           continue;
@@ -79,7 +79,7 @@ namespace JinjaW {
         byte cx = byte.Parse(k[4]);
         byte cy = byte.Parse(k[5]);
         byte cz = byte.Parse(k[6]);
-        Vector3 pos = new Vector3((i2 % 16) * 40, -(i2 / 16) * 64, 0);
+        Vector3 pos = new Vector3((chipIndex % 16) * 40, -(chipIndex / 16) * 64, 0);
         GameObject sel = AddChip(main.selectorPrefab, "selector_", key, pos);
         sel.GetComponent<Image>().sprite = kv.Value;
         sel.transform.sizeDelta = new Vector2(kv.Value.rect.width, kv.Value.rect.height);
@@ -87,7 +87,7 @@ namespace JinjaW {
           .AddListener(() => main.OnClickUploadBtn(mo.type, mo.number, mo.direction, anim, cx, cy, cz));
         AddChip(main.reloadBtnPrefab, "reload_", key, pos + new Vector3(16, -40, 0)).GetComponent<Button>().onClick
           .AddListener(() => main.OnClickReloadBtn(mo, anim));
-        i2++;
+        chipIndex++;
       }
       main.levelUpBtn.GetComponent<Button>().onClick.AddListener(OnClickLevelUpBtn);
       main.moveBtn.GetComponent<Button>().onClick.AddListener(OnClickMoveBtn);

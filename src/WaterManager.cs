@@ -6,7 +6,7 @@ namespace JinjaW {
   public static class WaterManager {
     public const int STATE_OFF = 0;
     public const int STATE_ON = 1;
-    const int XY = Main.MAP_SIZE_X * Main.MAP_SIZE_Y;
+    const int MAP_SIZE = Main.MAP_SIZE_X * Main.MAP_SIZE_Y;
     const float SPREAD_TIME = 0.2f;
     public static int state;
     public static int[] waterReserves = new int[Main.MAP_SIZE_X * Main.MAP_SIZE_Y * Main.MAP_SIZE_Z];
@@ -63,7 +63,7 @@ namespace JinjaW {
           GameObject go = GameObject.Instantiate(main.moPrefab);
           main.mapSprites.TryGetValue("1_2_0_0_0_0_0", out Sprite s);
           go.GetComponent<SpriteRenderer>().sprite = s;
-          go.transform.position = Main.MapToWorld(mci % Main.MAP_SIZE_X, mci / Main.MAP_SIZE_X % Main.MAP_SIZE_Y, mci / XY, Main.OBJ_WATER);
+          go.transform.position = Main.MapToWorld(mci % Main.MAP_SIZE_X, mci / Main.MAP_SIZE_X % Main.MAP_SIZE_Y, mci / MAP_SIZE, Main.OBJ_WATER);
           go.SetActive(true);
           waters.Add(go);
         }
@@ -99,14 +99,14 @@ namespace JinjaW {
         while (true) {
           x += d == 0 ? 1 : d == 2 ? -1 : 0;
           y += d == 1 ? 1 : d == 3 ? -1 : 0;
-          if (x < 0 || x >= Main.MAP_SIZE_X || y < 0 || y >= Main.MAP_SIZE_Y || chips[x + y * Main.MAP_SIZE_X + z * XY].mo != null) {
+          if (x < 0 || x >= Main.MAP_SIZE_X || y < 0 || y >= Main.MAP_SIZE_Y || chips[x + y * Main.MAP_SIZE_X + z * MAP_SIZE].mo != null) {
             break;
           }
-          while (z > 0 && chips[x + y * Main.MAP_SIZE_X + (z - 1) * XY].mo == null) { // 下が空なら落ちる
+          while (z > 0 && chips[x + y * Main.MAP_SIZE_X + (z - 1) * MAP_SIZE].mo == null) { // 下が空なら落ちる
             z--;
           }
-          int mci = x + y * Main.MAP_SIZE_X + z * XY;
-          if (z == 0 || !chips[mci - XY].isGroundSea()) {
+          int mci = x + y * Main.MAP_SIZE_X + z * MAP_SIZE;
+          if (z == 0 || !chips[mci - MAP_SIZE].isGroundSea()) {
             break;
           }
           flow.Add(mci);
