@@ -772,8 +772,8 @@ namespace JinjaW {
 
         SetLoadingText(TextManager.Get(38)); // "Loading ..."
 
-        BGMManager.Instance.ChangeBaseVolume(1f * (9 - (float)FlagManager.GetBgmVol()) / 9);
-        SEManager.Instance.ChangeBaseVolume(1f * (9 - (float)FlagManager.GetSeVol()) / 9);
+        BGMManager.Instance.ChangeBaseVolume(1f * (9 - FlagManager.GetBgmVol()) / 9);
+        SEManager.Instance.ChangeBaseVolume(1f * (9 - FlagManager.GetSeVol()) / 9);
 
         TutorialManager.Init(this);
 
@@ -909,9 +909,8 @@ namespace JinjaW {
         }
       }
 
-      int repeatNum = 1;
       float nextFrameTime = frameTime % GAME_FRAME_TIME;
-      repeatNum = (int)(frameTime / GAME_FRAME_TIME);
+      int repeatNum = (int)(frameTime / GAME_FRAME_TIME);
       frameTime = GAME_FRAME_TIME;
 
       // ゲームスピードによる調整
@@ -1479,10 +1478,8 @@ namespace JinjaW {
       // マップスライド
       if (InputManager.isDrag()) {
         if (currentDrawMode == DRAW_MODE_SLIDE) {
-          Vector3 startMapPos;
-          Vector3 dragMapPos;
-          startMapPos = ScreenToMap((int)InputManager.msPosPre.x, (int)InputManager.msPosPre.y, 0);
-          dragMapPos = ScreenToMap((int)InputManager.msPos.x, (int)InputManager.msPos.y, 0);
+          Vector3 startMapPos = ScreenToMap((int)InputManager.msPosPre.x, (int)InputManager.msPosPre.y, 0);
+          Vector3 dragMapPos = ScreenToMap((int)InputManager.msPos.x, (int)InputManager.msPos.y, 0);
           SlideMap((int)(dragMapPos.x - startMapPos.x), (int)(dragMapPos.y - startMapPos.y), baseZ);
         } else {
           MoveCameraByDrag();
@@ -1529,7 +1526,6 @@ namespace JinjaW {
         isLevelUpShort = false;
         if (objectInfo != null && objectInfo.chara != null) { // キャラオブジェクト
           if (objectInfo.chara.charaType == Character.STAFF_TYPE) { // 職員
-            StaffInfo staff = StaffManager.staffs[objectInfo.chara.detailNo];
             maxPanel.SetActive(false);
             opLevelPanel.SetActive(false);
             infoBtn.SetActive(true);
@@ -1564,10 +1560,6 @@ namespace JinjaW {
           UiManager.StartParts(UiManager.RECT_CURSOR_CENTER);
           this.tapObjectInfo = objectInfo; // タップした対象が何であるか
         } else if (objectInfo != null && objectInfo.mc != null) { // マップオブジェクト
-          PutBuilding putBuilding = PutBuildingManager.putBuildings[objectInfo.mc.pbi];
-          int level = putBuilding.level;
-          int maxLevel = putBuilding.maxLevel;
-          int grade = objectInfo.mc.mo.mog.grade;
           if (objectInfo.mc.mo.isBuilding()) {
             maxPanel.SetActive(false);
             opLevelPanel.SetActive(false);
@@ -1670,7 +1662,7 @@ namespace JinjaW {
     }
 
     void InitScale() {
-      int mScreenStd = (Screen.height <= Screen.width) ? (int)Screen.height : (int)Screen.width; // pxは、int型に切り捨てが必要
+      int mScreenStd = (Screen.height <= Screen.width) ? Screen.height : Screen.width;
       if (mScreenStd < SCREEN_SIZE_1) {
         scaleTo = 1;
         scaleMax = 4;
@@ -1707,8 +1699,7 @@ namespace JinjaW {
         || (z < 0 || MAP_SIZE_Z <= z)) {
         return -1;
       }
-      int mci = x + y * MAP_SIZE_X + z * MAP_SIZE;
-      return mci;
+      return x + y * MAP_SIZE_X + z * MAP_SIZE;
     }
 
     /// <summary>
@@ -1846,11 +1837,11 @@ namespace JinjaW {
 
       // Atlasを使うもの
       key = RSC_GOSHINBOKU_SHOP;
-      Sprite gss = await Addressables.LoadAssetAsync<Sprite>(key).Task;
-      rscSprites.Add(key, gss);
+      s = await Addressables.LoadAssetAsync<Sprite>(key).Task;
+      rscSprites.Add(key, s);
       key = RSC_OMIKUJIYA_SHOP;
-      Sprite oss = await Addressables.LoadAssetAsync<Sprite>(key).Task;
-      rscSprites.Add(key, oss);
+      s = await Addressables.LoadAssetAsync<Sprite>(key).Task;
+      rscSprites.Add(key, s);
     }
 
     async UniTask LoadMapSprites(Dictionary<string, Sprite> mapSprites) {
@@ -2307,9 +2298,9 @@ namespace JinjaW {
       if (mo == null) {
         return pbi;
       }
-      int x = (int)(mci % MAP_SIZE_X);
-      int y = (int)(mci / MAP_SIZE_X % MAP_SIZE_X);
-      int z = (int)(mci / MAP_SIZE_X / MAP_SIZE_Y);
+      int x = mci % MAP_SIZE_X;
+      int y = mci / MAP_SIZE_X % MAP_SIZE_Y;
+      int z = mci / MAP_SIZE_X / MAP_SIZE_Y;
       Vector3 originPos = GetMapPos(x, y, z, -mapChip.cx, -mapChip.cy, -mapChip.cz);
       for (int cz = 0; cz < mo.wz; cz++) {
         for (int cy = 0; cy < mo.wy; cy++) {
@@ -2321,7 +2312,7 @@ namespace JinjaW {
               continue;
             }
 
-            int delMci = (int)((int)tpos.x + (int)tpos.y * MAP_SIZE_X + (int)tpos.z * MAP_SIZE);
+            int delMci = (int)tpos.x + (int)tpos.y * MAP_SIZE_X + (int)tpos.z * MAP_SIZE;
             MapChip mc = mapChips[delMci];
             if (mc != null && mc.mo != null) {
               if (mc.isGroundSea()) {
@@ -2468,9 +2459,9 @@ namespace JinjaW {
         MapManager.InitVisibles();
         MapRect.SetRectsZ(baseZ);
         if (selectedMapChipIndex >= 0) {
-          int msx = (int)(selectedMapChipIndex % MAP_SIZE_X);
-          int msy = (int)((selectedMapChipIndex / MAP_SIZE_X) % MAP_SIZE_X);
-          int msz = (int)(selectedMapChipIndex / MAP_SIZE_X / MAP_SIZE_Y);
+          int msx = selectedMapChipIndex % MAP_SIZE_X;
+          int msy = selectedMapChipIndex / MAP_SIZE_X % MAP_SIZE_Y;
+          int msz = selectedMapChipIndex / MAP_SIZE_X / MAP_SIZE_Y;
           selectedMapChipIndex = msx + x + (msy + y) * MAP_SIZE_X + msz * MAP_SIZE_X * MAP_SIZE_Y;
         }
       }
@@ -2615,7 +2606,7 @@ namespace JinjaW {
     void InitMapSelector(GameObject mapSelector) {
       RectTransform rect = mapSelector.GetComponent<RectTransform>();
       rect.sizeDelta = new Vector2(MAP_SELECTOR_WIDTH, MAP_SELECTOR_HEIGHT);
-      rect.position = new Vector3((int)((Screen.width - MAP_SELECTOR_WIDTH) / 2), (int)((Screen.height - MAP_SELECTOR_HEIGHT) / 2), 0);
+      rect.position = new Vector3((Screen.width - MAP_SELECTOR_WIDTH) / 2, (Screen.height - MAP_SELECTOR_HEIGHT) / 2, 0);
       int number = 1;
       for (int py = 0; py < 4; py++) {
         for (int px = 0; px < 5; px++) {
@@ -2830,8 +2821,7 @@ namespace JinjaW {
             int hour = Int32.Parse(times[3]);
             int min = Int32.Parse(times[4]);
             int sec = Int32.Parse(times[5]);
-            DateTime dt = new DateTime(year, mon, day, hour, min, sec, DateTimeKind.Utc);
-            return dt;
+            return new DateTime(year, mon, day, hour, min, sec, DateTimeKind.Utc);
           }
         } catch (Exception e) {
           Debug.Log(e);
