@@ -7,7 +7,7 @@ using UniRx.Async;
 
 namespace JinjaW {
   /// <summary>
-  /// マップ（<番号>.jm）の読み書き、配置の集計、地面の表示を管理する
+  /// マップ（&lt;番号&gt;.jm）の読み書き、配置の集計、地面の表示を管理する
   /// </summary>
   public static class MapManager {
     const int MAP_SIZE = Main.MAP_SIZE_X * Main.MAP_SIZE_Y;

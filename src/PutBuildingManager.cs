@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace JinjaW {
   /// <summary>
-  /// マップに配置した建物を管理する。pb_<マップ番号>.bytesに保存する
+  /// マップに配置した建物を管理する。pb_&lt;マップ番号&gt;.bytesに保存する
   /// </summary>
   public static class PutBuildingManager {
     public static PutBuilding[] putBuildings = new PutBuilding[256];

@@ -4,7 +4,7 @@ using UniRx.Async;
 
 namespace JinjaW {
   /// <summary>
-  /// 倉庫の所持数を管理する。種類毎にstg_<type>.bytesに保存する
+  /// 倉庫の所持数を管理する。種類毎にstg_&lt;type&gt;.bytesに保存する
   /// </summary>
   public static class StorageInfoManager {
     public const int TYPE_BUILDING = 3;

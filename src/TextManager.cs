@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace JinjaW {
   /// <summary>
-  /// 表示文字列を管理する。Resources/texts_<言語>.txt（id タブ 文字列）から読む
+  /// 表示文字列を管理する。Resources/texts_&lt;言語&gt;.txt（id タブ 文字列）から読む
   /// </summary>
   public static class TextManager {
     static Dictionary<int, string> texts = new Dictionary<int, string>();

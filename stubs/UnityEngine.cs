@@ -182,7 +182,7 @@ namespace UnityEngine {
     public TextureWrapMode wrapMode;
     public Texture2D(int width, int height) { this.width = width; this.height = height; }
 
-    /// <summary>PNGのヘッダー(IHDR)から大きさを読む。PNGでなければnull</summary>
+    /// <summary>The size read from the PNG's header (IHDR); null if the bytes are no PNG.</summary>
     public static Texture2D FromPng(byte[] png) {
       if (png == null || png.Length < 24 || png[1] != 'P' || png[2] != 'N' || png[3] != 'G') {
         return null;
