@@ -274,8 +274,9 @@ namespace JinjaW {
       for (int cz = 0; cz < mo.wz; cz++) {
         for (int cy = 0; cy < mo.wy; cy++) {
           for (int cx = 0; cx < mo.wx; cx++) {
-            MapChip mc = main.mapChips[x + cx + (y + cy) * Main.MAP_SIZE_X + (z + cz) * MAP_SIZE];
-            if (mc.mo != null && !(pbi > 0 && mc.pbi == pbi) || isEtcOrBeastAt(mo, new Vector3(x + cx, y + cy, z + cz))) {
+            int mci = x + cx + (y + cy) * Main.MAP_SIZE_X + (z + cz) * MAP_SIZE;
+            MapChip mc = main.mapChips[mci];
+            if (mc.mo != null && !(pbi > 0 && mc.pbi == pbi) || isStandAt(mci, mo)) {
               return false;
             }
           }
@@ -284,18 +285,13 @@ namespace JinjaW {
       return true;
     }
 
-    // 入り口・散歩先・魔獣（mapChipsに無い）がpに立っているか（置くのがその入り口・散歩先なら除く）
-    static bool isEtcOrBeastAt(MapObject mo, Vector3 p) {
-      return objTypes[0] != 0 && p == EnterManager.mapPos && !(mo.isEtc() && mo.number == MapObject.NUM_ETC_ENTER)
-        || objTypes[10] != 0 && p == SanpoManager.mapPos && !(mo.isEtc() && mo.number == MapObject.NUM_ETC_SANPO)
-        || CharacterManager.characters.Values.Any(c => c.charaType == Character.BEAST_TYPE && c.gamePos == p);
-    }
-
     /// <summary>
-    /// 入り口・散歩先・魔獣（mapChipsに無い）がmciのチップに立っているか（スライドの端、魔獣の歩く先の判定用）
+    /// 入り口・散歩先・魔獣（mapChipsに無い）がmciのチップに立っているか（置くmoがその入り口・散歩先なら除く。置けるか、スライドの端、魔獣の歩く先の判定用）
     /// </summary>
-    public static bool isStandAt(int mci) {
-      return objTypes[0] != 0 && ToMci(EnterManager.mapPos) == mci || objTypes[10] != 0 && ToMci(SanpoManager.mapPos) == mci
+    public static bool isStandAt(int mci, MapObject mo = null) {
+      bool isEtc = mo != null && mo.isEtc();
+      return objTypes[0] != 0 && ToMci(EnterManager.mapPos) == mci && !(isEtc && mo.number == MapObject.NUM_ETC_ENTER)
+        || objTypes[10] != 0 && ToMci(SanpoManager.mapPos) == mci && !(isEtc && mo.number == MapObject.NUM_ETC_SANPO)
         || CharacterManager.characters.Values.Any(c => c.charaType == Character.BEAST_TYPE && ToMci(c.gamePos) == mci);
     }
 
